@@ -1,0 +1,12 @@
+namespace GalviRen
+{
+    /// <summary>
+    /// Members carry explicit numbers, so changing one changes the stored or sent id.
+    /// </summary>
+    public enum VideoCategories
+    {
+        PoignessDePunch = 3,
+        CinqHChrono = 4,
+        FreeStyle = 9
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+
+using Android.App;
+using Android.OS;
+
+using Firebase.Crash;
+
+
+using MRoundButton;
+using System.Threading.Tasks;
+using GalviRen.Webservice;
+using GalviRen.Entities;
+using Android.Support.V4.App;
+using Android;
+using GalviRen.Droid.Helpers;
+using Xamarin.Facebook.AppEvents;
+using System.Timers;
+
+namespace GalviRen.Droid
+{
+    /// <summary>
+    /// Splash screen shown at launch; NoHistory keeps it off the back stack once MainActivity
+    /// starts.
+    /// </summary>
+    [Activity(Theme = "@style/Theme.Splash", MainLauncher = true, NoHistory = true)]
+    public class SplashActivity : Android.Support.V7.App.AppCompatActivity
+    {
+        int numberOfPermReceived;
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            AppEventsLogger.ActivateApp(Application);
+        }
+
+        string[] listOfNeededPerm = {
+             Manifest.Permission.Camera,
+                Manifest.Permission.RecordAudio,
+                Manifest.Permission.WakeLock,
+                Manifest.Permission.WriteExternalStorage,
+                Manifest.Permission.Internet,
+                Manifest.Permission.AccessWifiState,
+                Manifest.Permission.AccessNetworkState,
+                Manifest.Permission.ReadExternalStorage,
+                Manifest.Permission.SystemAlertWindow,
+                Manifest.Permission.MediaContentControl
+        };
+        Global g = Global.Instance();
+        protected override void OnResume()
+        {
+            base.OnResume();
+            // Startup runs off the UI thread so the connection check and download do not block the
+            // splash screen.
+            var tasc = new Task(()=> {
+                Startup();
+            });
+            tasc.Start();
+        }
+
+
+
+        async void Startup()
+        {
+            if (!g.CheckConnection(this))
+            {
+                KillApp();
+            }
+            else
+            {
+                var dataRetriever = new DataRetriever();
+                dataRetriever.DataLoaded += (s, e) =>
+                {
+                    // Clearing g and dataRetriever here means Startup cannot be run again on this
+                    // instance without a NullReferenceException.
+                    g = null;
+                    dataRetriever = null;
+                    StartActivity(new Android.Content.Intent(Application.Context, typeof(MainActivity)));
+                };
+                // Category 3 is what the splash preloads; VideoFragment reuses this list for
+                // MostRecent instead of downloading again.
+                g.SetInitialMediaList(await dataRetriever.DownloadData(3));
+                dataRetriever.OnDataLoaded();
+
+            }
+        }
+        
+
+        void KillApp()
+        {
+            // Quits 1500 ms after an offline check, leaving the splash on screen briefly before
+            // the process exits.
+            Timer KillTimer = new Timer(1500);
+            KillTimer.Elapsed += (s, e) =>
+            {
+                g = null;
+                // Crash collection is turned off before Environment.Exit so the forced exit is not
+                // reported.
+                FirebaseCrash.CrashCollectionEnabled = false;
+                FinishAndRemoveTask();
+                System.Environment.Exit(0);
+            };
+            KillTimer.Enabled = true;
+            KillTimer.Start();
+
+        }
+
+        /// <summary>
+        /// Left empty so Back cannot leave the splash while startup is in progress.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            
+        }
+    }
+}
