@@ -5,6 +5,9 @@ namespace GalviRen
     /// </summary>
     public enum VideoCategories
     {
+        MostRecent = 3,
+        History = 1,
+        Stars = 2,
         PoignessDePunch = 3,
         CinqHChrono = 4,
         FreeStyle = 9

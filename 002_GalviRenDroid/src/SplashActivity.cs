@@ -6,11 +6,9 @@ using Android.OS;
 using Firebase.Crash;
 
 
-using MRoundButton;
 using System.Threading.Tasks;
 using GalviRen.Webservice;
 using GalviRen.Entities;
-using Android.Support.V4.App;
 using Android;
 using GalviRen.Droid.Helpers;
 using Xamarin.Facebook.AppEvents;

@@ -5,7 +5,6 @@ using Android.Support.V7.App;
 using GalviRen.Droid.Helpers;
 using Android.Widget;
 using Android.Views;
-using Android.Views.Animations;
 using Android.Support.V7.Widget;
 using GalviRen.Entities;
 using System.Collections.Generic;
@@ -13,11 +12,8 @@ using GalviRen.Webservice;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Support.V4.Widget;
-using GalviRen.Interfaces;
-using GalviRen.Models;
 using Android.Content.PM;
 using Android.Graphics;
-using Firebase.Storage;
 
 namespace GalviRen.Droid
 {
