@@ -46,6 +46,9 @@ namespace GalviRen.Droid
                 case Resource.Id.menu_stars:
                     ShowFragment(new VideoFragment(VideoCategories.Stars));
                     return true;
+                case Resource.Id.menu_recordings:
+                    ShowFragment(new RecordingsFragment());
+                    return true;
             }
             return base.OnOptionsItemSelected(item);
         }

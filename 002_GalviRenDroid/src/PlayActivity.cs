@@ -28,7 +28,6 @@ using System;
 using GalviRen.Helpers;
 using GalviRen.RecordingDb;
 using GalviRen.RecordingDb.Model;
-using Android.Support.V4.App;
 using Android.Graphics;
 using Android.Provider;
 using GalviRen.Droid.Helpers.UI;

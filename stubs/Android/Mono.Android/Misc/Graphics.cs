@@ -16,6 +16,7 @@ namespace Android.Graphics
     {
         public enum Mode
         {
+            SrcAtop = 9,
             Multiply = 13
         }
     }

@@ -154,7 +154,7 @@ namespace Android.Phone
             if (text != null)
             {
                 data = new Intent();
-                data.SetData(Android.Net.Uri.Parse(text));
+                data.SetData(AnswerUri(request.Intent, text));
                 data.PutExtra("result", text);
             }
             request.Caller?.DeliverResult(request.RequestCode, ok ? Result.Ok : Result.Canceled, data);
