@@ -66,6 +66,7 @@ namespace Android.Support.V7.Widget
         public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Title { get; set; }
+        public override string ScreenText => Title == null ? null : "\"" + Title + "\"";
     }
 }
 

@@ -13,6 +13,7 @@ namespace Android.Support.V4.Widget
 
         public event EventHandler Refresh;
         public bool Refreshing { get; set; }
+        public override string ScreenText => Refreshing ? "refreshing" : null;
         public void SetColorSchemeColors(params int[] colors) { }
 
         public void Pull()

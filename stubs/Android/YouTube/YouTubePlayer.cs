@@ -38,6 +38,7 @@ namespace Com.Google.Android.Youtube.Player
         public YouTubePlayerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string VideoId { get; private set; }
+        public override string ScreenText => VideoId == null ? null : "video " + VideoId;
         public void LoadVideo(string videoId) => VideoId = videoId;
         public void Initialize(string developerKey, IYouTubePlayerOnInitializedListener listener) => Host.Post(() => listener.OnInitializationSuccess(this, this, false));
     }

@@ -122,7 +122,8 @@ namespace Android.App
     public partial class FragmentManager : Java.Lang.Object
     {
         readonly Activity activity;
-        internal readonly List<Fragment> Fragments = new List<Fragment>();
+        readonly List<Fragment> fragments = new List<Fragment>();
+        public IList<Fragment> Fragments => fragments;
 
         internal FragmentManager(Activity activity) { this.activity = activity; }
 
@@ -132,13 +133,13 @@ namespace Android.App
         internal void Add(int containerId, Fragment fragment)
         {
             fragment.ContainerId = containerId;
-            Fragments.Add(fragment);
+            fragments.Add(fragment);
             fragment.MoveTo(activity);
         }
 
         internal void Remove(Fragment fragment)
         {
-            Fragments.Remove(fragment);
+            fragments.Remove(fragment);
             fragment.Remove();
         }
 

@@ -34,6 +34,8 @@ namespace Android.Phone
         public static readonly List<Activity> Activities = new List<Activity>();
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
         public static readonly List<string> Toasts = new List<string>();
+        public static readonly List<Android.Views.View> Popups = new List<Android.Views.View>();
+        public static readonly List<Android.Views.View> Showcases = new List<Android.Views.View>();
         public static ActivityRequest Request { get; set; }
         public static string Crash { get; private set; }
         public static Activity Top => Activities.LastOrDefault();
@@ -63,6 +65,8 @@ namespace Android.Phone
             Activities.Clear();
             Dialogs.Clear();
             Toasts.Clear();
+            Popups.Clear();
+            Showcases.Clear();
             Request = null;
             Crash = null;
             Java.Lang.Thread.DefaultUncaughtExceptionHandler = new CrashHandler();

@@ -68,6 +68,7 @@ namespace Android.Views
         public bool PerformTouch(MotionEvent e) { var args = new TouchEventArgs(false, e); Touch?.Invoke(this, args); return args.Handled; }
         public bool HasTouch => Touch != null;
         public bool HasClick => Click != null;
+        public virtual string ScreenText => null;
 
         public View FindViewById(int id) => Find(id);
         public T FindViewById<T>(int id) where T : View => Find(id) as T;

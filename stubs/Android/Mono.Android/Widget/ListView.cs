@@ -47,6 +47,8 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public List<View> Rows { get; } = new List<View>();
 
+        public virtual bool PerformChildClick(int groupPosition, int childPosition) => false;
+
         public bool PerformItemClick(View view, int position, long id)
         {
             ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));

@@ -13,6 +13,7 @@ namespace Android.Widget
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Text { get; set; } = "";
+        public override string ScreenText => "\"" + Text + "\"";
     }
 
     public partial class Button : TextView
@@ -27,6 +28,7 @@ namespace Android.Widget
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Image { get; set; }
         public void SetImageResource(int resId) => Image = Host.ShortName(resId);
+        public override string ScreenText => Image == null ? null : "image " + Image;
     }
 
     public partial class ImageButton : ImageView
