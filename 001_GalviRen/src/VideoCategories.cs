@@ -7,6 +7,9 @@ namespace GalviRen
     {
         PoignessDePunch = 3,
         CinqHChrono = 4,
-        FreeStyle = 9
+        FreeStyle = 9,
+        MostRecent = 3,
+        History = 1,
+        Stars = 2
     }
 }

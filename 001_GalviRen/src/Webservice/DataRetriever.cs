@@ -14,7 +14,7 @@ namespace GalviRen.Webservice
         /// Every request URI below is built by joining strings onto this root, so it carries no
         /// trailing slash.
         /// </summary>
-        public const string serverRootUri = "https://media-service.example/appmanager";
+        public static string serverRootUri => Environment.GetEnvironmentVariable("GALVIREN_SERVER") ?? "https://media-service.example/appmanager";
 
         private const string mediaApiUri = "/api/media/";
         private const string wordsApiUri = "/api/words/";

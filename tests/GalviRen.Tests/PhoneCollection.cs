@@ -1,0 +1,7 @@
+using Xunit;
+
+namespace GalviRen.Tests
+{
+    [CollectionDefinition("Phone", DisableParallelization = true)]
+    public class PhoneCollection {}
+}
