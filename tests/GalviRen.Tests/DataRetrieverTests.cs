@@ -25,7 +25,7 @@ namespace GalviRen.Tests
         {
             var videos = await retriever.DownloadData((int)VideoCategories.CinqHChrono);
             Assert.NotEmpty(videos);
-            Assert.All(videos, v => Assert.False(string.IsNullOrEmpty(v.ProviderReference + v.ProviderMetaData.Title + v.ProviderMetaData.ThumbnailUrl)));
+            Assert.All(videos, v => Assert.False(string.IsNullOrEmpty(v.ProviderReference) || string.IsNullOrEmpty(v.ProviderMetaData.Title)));
         }
 
         [Fact]
