@@ -3,5 +3,5 @@ using Xunit;
 namespace GalviRen.Tests
 {
     [CollectionDefinition("Phone", DisableParallelization = true)]
-    public class PhoneCollection { }
+    public class PhoneCollection {}
 }
