@@ -5,11 +5,11 @@ namespace GalviRen
     /// </summary>
     public enum VideoCategories
     {
-        MostRecent = 3,
-        History = 1,
-        Stars = 2,
         PoignessDePunch = 3,
         CinqHChrono = 4,
-        FreeStyle = 9
+        FreeStyle = 9,
+        MostRecent = 3,
+        History = 1,
+        Stars = 2
     }
 }
