@@ -504,8 +504,8 @@ namespace GalviRen.Droid
             {
                 var popupview = LayoutInflater.Inflate(Resource.Layout.popup_login, null);
 
-                // The popup is static and created once, so later taps reuse the first window even
-                // though a fresh popupview is inflated and wired each time.
+                // The popup is static and created once; later taps reuse the first window, so its
+                // own buttons are wired to this activity each time.
                 if (authPopupWindow == null)
                 {
                     authPopupWindow = new PopupWindow(popupview, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, true);
@@ -515,10 +515,10 @@ namespace GalviRen.Droid
 
                 authPopupWindow.ShowAtLocation(popupview, GravityFlags.Bottom, 0, 0);
 
-                Button btgoogle = popupview.FindViewById<Button>(Resource.Id.logingoogle);
+                Button btgoogle = authPopupWindow.ContentView.FindViewById<Button>(Resource.Id.logingoogle);
                 btgoogle.SetOnClickListener(this);
 
-                Button btfacebook = popupview.FindViewById<Button>(Resource.Id.loginfacebook);
+                Button btfacebook = authPopupWindow.ContentView.FindViewById<Button>(Resource.Id.loginfacebook);
                 btfacebook.SetOnClickListener(this);
             }
             else
