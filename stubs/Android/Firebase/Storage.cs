@@ -28,7 +28,7 @@ namespace Firebase.Storage
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(stored));
             File.Copy(uri.Path, stored, true);
             var result = new StorageMetadata(metadata.CustomMetadata) { Name = Name, Path = Path, Bucket = bucket, SizeBytes = new FileInfo(stored).Length, DownloadUrl = Android.Net.Uri.FromFile(new Java.IO.File(stored)) };
-            File.WriteAllText(stored + ".metadata.json", JsonSerializer.Serialize(new { result.Name, result.Bucket, result.Path, result.SizeBytes, DownloadUrl = result.DownloadUrl.ToString(), result.CustomMetadata }));
+            File.WriteAllText(stored + ".metadata.json", JsonSerializer.Serialize(new { result.Name, result.Bucket, result.Path, result.SizeBytes, DownloadUrl = result.DownloadUrl.ToString(), result.CustomMetadata }, new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
             return new UploadTask.TaskSnapshot(result);
         });
     }
