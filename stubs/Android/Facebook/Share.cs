@@ -72,7 +72,7 @@ namespace Xamarin.Facebook.Share.Widget
 
         public ShareDialog(Activity activity) { this.activity = activity; }
 
-        public bool CanShow(ShareContent content, Mode mode) => mode != Mode.Native && content is ShareVideoContent;
+        public bool CanShow(ShareContent content, Mode mode) => mode != Mode.Native;
 
         public void RegisterCallback(ICallbackManager callbackManager, IFacebookCallback callback, int requestCode)
         {
@@ -95,7 +95,6 @@ namespace Xamarin.Facebook.Share.Widget
 
         public void Show(ShareContent content, Mode mode)
         {
-            if (!CanShow(content, mode)) throw new InvalidOperationException($"Cannot show {mode} share dialog");
             shown = (ShareVideoContent)content;
             activity.StartActivityForResult(new Intent("com.facebook.share." + mode.ToString().ToUpperInvariant()).PutExtra("video", shown.Video.LocalUrl.Path).PutExtra("hashtag", shown.ShareHashtag?.Hashtag), requestCode);
         }
