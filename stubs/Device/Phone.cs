@@ -122,8 +122,7 @@ namespace GalviRen.Device
 
         static string Find<T>(string name, Func<T, string> action) where T : View
         {
-            int id = Host.Id(name);
-            var view = Roots().Select(r => r.FindViewById(id)).FirstOrDefault(v => v != null);
+            var view = Host.Ids(name).SelectMany(id => Roots().Select(r => r.FindViewById(id))).FirstOrDefault(v => v != null);
             if (view == null)
                 return "no view " + name + " on screen";
             if (!(view is T found))

@@ -197,6 +197,8 @@ namespace Android.Phone
             return ids.TryGetValue("id/" + key, out id) ? id : 0;
         }
 
+        public static IEnumerable<int> Ids(string name) => new[] { name, "id/" + name, "android:id/" + name }.Where(ids.ContainsKey).Select(k => ids[k]);
+
         public static string Value(int id) => values.TryGetValue(Name(id), out var value) ? value : throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
 
         public static string Text(string text) => text != null && text.StartsWith("@string/") ? values[text.Substring(1)] : text;
