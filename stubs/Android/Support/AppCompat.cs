@@ -17,7 +17,6 @@ namespace Android.Support.V7.App
     {
         readonly Android.Support.V7.Widget.Toolbar toolbar;
         internal ActionBar(Android.Support.V7.Widget.Toolbar toolbar) { this.toolbar = toolbar; }
-        public bool IsShowing => toolbar.Visibility == ViewStates.Visible;
         public void Show() => toolbar.Visibility = ViewStates.Visible;
         public void Hide() => toolbar.Visibility = ViewStates.Gone;
         public void SetWindowTitle(string title) => toolbar.Title = title;

@@ -55,9 +55,6 @@ namespace Android.App
         public MenuInflater MenuInflater => new MenuInflater(this);
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed { get; private set; }
-        public bool IsResumed => resumed;
-        public string Title { get; set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -123,7 +120,6 @@ namespace Android.App
             FragmentManager.RemoveAll();
             if (created)
                 OnDestroy();
-            IsDestroyed = true;
         });
 
         internal void DeliverResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);

@@ -19,9 +19,7 @@ namespace Android.App
         public Bundle Arguments { get; set; }
         public View View { get; private set; }
         public bool HasOptionsMenu { get; private set; }
-        public bool IsAdded => Activity != null;
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
-        public FragmentManager FragmentManager => Activity?.FragmentManager;
 
         public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
         public string GetString(int resId) => Resources.GetString(resId);
@@ -128,7 +126,6 @@ namespace Android.App
         internal FragmentManager(Activity activity) { this.activity = activity; }
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentById(int id) => Fragments.LastOrDefault(f => f.ContainerId == id);
 
         internal void Add(int containerId, Fragment fragment)
         {
@@ -155,9 +152,6 @@ namespace Android.App
         readonly List<System.Action> operations = new List<System.Action>();
 
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
-
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) { operations.Add(() => manager.Add(containerViewId, fragment)); return this; }
-        public FragmentTransaction Remove(Fragment fragment) { operations.Add(() => manager.Remove(fragment)); return this; }
 
         public FragmentTransaction Replace(int containerViewId, Fragment fragment)
         {

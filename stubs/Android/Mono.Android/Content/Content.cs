@@ -20,7 +20,6 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => Host.Application;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
-        public virtual string PackageName => (string)System.Xml.Linq.XDocument.Load(Path.Combine(Path.GetDirectoryName(Host.App.Location), "Properties", "AndroidManifest.xml")).Root.Attribute("package");
         public virtual Java.IO.File FilesDir => Folder("files");
         public string GetString(int resId) => Resources.GetString(resId);
         public virtual void StartActivity(Intent intent) => Host.Post(() => Host.Launch(intent, null, -1));
@@ -62,11 +61,9 @@ namespace Android.Content
 
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent PutExtra(string name, int value) { Extras.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Extras.PutLong(name, value); return this; }
         public Intent PutExtra(string name, bool value) { Extras.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, string value) { Extras.PutString(name, value); return this; }
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => Extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
         public string GetStringExtra(string name) => Extras.GetString(name);
     }

@@ -10,7 +10,6 @@ namespace Java.Lang
         public static implicit operator Object(int value) => new Object { value = value };
         public static implicit operator Object(long value) => new Object { value = value };
         public static explicit operator long(Object value) => Convert.ToInt64(value.value);
-        public IntPtr Handle => IntPtr.Zero;
         public T JavaCast<T>() where T : class => this as T;
         public virtual void Dispose() { }
     }
@@ -35,14 +34,12 @@ namespace Java.Lang
         }
 
         public static IUncaughtExceptionHandler DefaultUncaughtExceptionHandler { get; set; }
-        public string Name { get; set; } = System.Threading.Thread.CurrentThread.Name ?? "Thread-" + System.Threading.Thread.CurrentThread.ManagedThreadId;
         public static Thread CurrentThread() => new Thread();
     }
 
     public static partial class JavaSystem
     {
         public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        public static long NanoTime() => System.Diagnostics.Stopwatch.GetTimestamp() * (1000000000L / System.Diagnostics.Stopwatch.Frequency);
         public static string GetProperty(string key) => key == "os.arch" ? (RuntimeInformation.OSArchitecture == Architecture.Arm64 ? "aarch64" : "x86_64") : null;
     }
 

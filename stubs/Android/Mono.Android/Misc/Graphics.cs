@@ -9,7 +9,6 @@ namespace Android.Graphics
         public static Color LightBlue => new Color(unchecked((int)0xFFADD8E6));
         public static Color ParseColor(string colorString) => new Color(unchecked((int)System.Convert.ToUInt32(colorString.TrimStart('#').PadLeft(8, 'F'), 16)));
         public static explicit operator int(Color color) => color.argb;
-        public override string ToString() => "#" + argb.ToString("X8");
     }
 
     public partial class PorterDuff : Java.Lang.Object

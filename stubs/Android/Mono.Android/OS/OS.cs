@@ -10,14 +10,11 @@ namespace Android.OS
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public void PutInt(string key, int value) => values[key] = value;
-        public void PutLong(string key, long value) => values[key] = value;
         public void PutBoolean(string key, bool value) => values[key] = value;
         public void PutString(string key, string value) => values[key] = value;
         public int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public long GetLong(string key, long defaultValue = 0) => values.TryGetValue(key, out var v) && v is long l ? l : defaultValue;
         public bool GetBoolean(string key, bool defaultValue = false) => values.TryGetValue(key, out var v) && v is bool b ? b : defaultValue;
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
-        public bool ContainsKey(string key) => values.ContainsKey(key);
     }
 
     public partial class Looper : Java.Lang.Object
@@ -26,7 +23,6 @@ namespace Android.OS
         readonly System.Threading.Thread thread;
 
         public static Looper MainLooper { get; private set; }
-        public static Looper MyLooper() => MainLooper != null && MainLooper.IsCurrent ? MainLooper : null;
         public bool IsCurrent => System.Threading.Thread.CurrentThread == thread;
         public bool Alive => !queue.IsAddingCompleted;
 
@@ -75,27 +71,18 @@ namespace Android.OS
     {
         public int What { get; set; }
         public Java.Lang.Object Obj { get; set; }
-        public Handler Target { get; set; }
-        public void SendToTarget() => Target.SendMessage(this);
     }
 
     public partial class Handler : Java.Lang.Object
     {
-        readonly Looper looper;
-        public Handler() : this(Looper.MainLooper) { }
-        public Handler(Looper looper) { this.looper = looper ?? Looper.MainLooper; }
+        readonly Looper looper = Looper.MainLooper;
 
         public virtual void HandleMessage(Message msg) { }
-        public bool Post(Action action) => looper.Post(action);
-        public bool Post(Java.Lang.IRunnable runnable) => Post(runnable.Run);
         public bool PostDelayed(Action action, long delayMillis)
         {
             System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(t => looper.Post(action));
             return true;
         }
-        public bool PostDelayed(Java.Lang.IRunnable runnable, long delayMillis) => PostDelayed(runnable.Run, delayMillis);
-        public bool SendMessage(Message msg) => Post(() => HandleMessage(msg));
-        public Message ObtainMessage(int what, Java.Lang.Object obj) => new Message { What = what, Obj = obj, Target = this };
     }
 
     public enum BuildVersionCodes

@@ -48,7 +48,6 @@ namespace Android.Views
         public float ScaleY { get; set; } = 1f;
         public Java.Lang.Object Tag { get; set; }
         public IViewParent Parent { get; internal set; }
-        public bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool Focusable { get; set; }
         public bool FocusableInTouchMode { get; set; }
@@ -66,8 +65,6 @@ namespace Android.Views
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
         public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
         public bool PerformTouch(MotionEvent e) { var args = new TouchEventArgs(false, e); Touch?.Invoke(this, args); return args.Handled; }
-        public bool HasTouch => Touch != null;
-        public bool HasClick => Click != null;
         public virtual string ScreenText => null;
 
         public View FindViewById(int id) => Find(id);
@@ -76,9 +73,7 @@ namespace Android.Views
         internal virtual View Find(int id) => Id == id ? this : null;
 
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { }
-        protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { }
         public void RequestLayout() { }
-        public void Invalidate() { }
     }
 
     public partial class ViewGroup : View, IViewParent
@@ -98,7 +93,6 @@ namespace Android.Views
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
         }
 
         readonly List<View> children = new List<View>();
@@ -230,6 +224,5 @@ namespace Android.Util
     {
         public int WidthPixels { get; set; }
         public int HeightPixels { get; set; }
-        public float Density { get; set; } = 1f;
     }
 }
