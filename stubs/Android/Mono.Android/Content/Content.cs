@@ -20,6 +20,7 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => Host.Application;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
+        public virtual string PackageName => (string)System.Xml.Linq.XDocument.Load(Path.Combine(Path.GetDirectoryName(Host.App.Location), "Properties", "AndroidManifest.xml")).Root.Attribute("package");
         public virtual Java.IO.File FilesDir => Folder("files");
         public string GetString(int resId) => Resources.GetString(resId);
         public virtual void StartActivity(Intent intent) => Host.Post(() => Host.Launch(intent, null, -1));
