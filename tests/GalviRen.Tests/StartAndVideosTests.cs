@@ -78,6 +78,15 @@ namespace GalviRen.Tests
         }
 
         [Fact]
+        public void AnOutOfMemoryErrorInACauseOnTheMainThreadLeavesAHeapDumpAndStopsTheApp()
+        {
+            WaitFor("MainActivity");
+            Android.Phone.Host.Post(() => throw new Java.Lang.Throwable("wrapped", new Java.Lang.OutOfMemoryError()));
+            Assert.StartsWith("the app has stopped", phone.Command("screen"));
+            Assert.True(File.Exists(Path.Combine(phone.DataFolder, "files", "out-of-memory.hprof")));
+        }
+
+        [Fact]
         public void OfflineTheAppEndsAfterTheSplash()
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
