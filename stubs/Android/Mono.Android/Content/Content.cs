@@ -62,11 +62,9 @@ namespace Android.Content
 
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent PutExtra(string name, int value) { Extras.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Extras.PutLong(name, value); return this; }
         public Intent PutExtra(string name, bool value) { Extras.PutBoolean(name, value); return this; }
         public Intent PutExtra(string name, string value) { Extras.PutString(name, value); return this; }
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => Extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
         public string GetStringExtra(string name) => Extras.GetString(name);
     }
