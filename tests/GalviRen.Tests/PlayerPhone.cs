@@ -41,6 +41,7 @@ namespace GalviRen.Tests
                     database.SaveRecordingWordItemAsync(new RecordingWordItem { Word = "mot" + w, RecordingItemId = item.ID }).Wait();
                 }
             }
+            TestService.EnsureStarted();
             var phone = Phone.Start();
             WaitFor(phone, "activity: MainActivity");
             phone.Command("menu menu_recordings");
