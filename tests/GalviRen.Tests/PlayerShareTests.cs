@@ -75,5 +75,31 @@ namespace GalviRen.Tests
                 Assert.Contains("Partager ce freestyle avec la communauté ?", again);
             }
         }
+
+        [Fact]
+        public void TheReusedLoginPopupSharesTheRecordingOfTheCurrentPlayer()
+        {
+            using (var phone = PlayerPhone.Start(0, 0))
+            {
+                phone.Command("item android:id/list 0");
+                PlayerPhone.WaitFor(phone, "PlayActivity");
+                phone.Command("tap gm5share");
+                phone.Command("back");
+                phone.Command("back");
+                PlayerPhone.WaitFor(phone, "MainActivity");
+                phone.Command("item android:id/list 1");
+                PlayerPhone.WaitFor(phone, "PlayActivity");
+
+                phone.Command("tap gm5share");
+                phone.Command("tap logingoogle");
+                phone.Command("result OK Ana");
+                PlayerPhone.WaitFor(phone, "dialog");
+                phone.Command("wait 0.5");
+                phone.Command("button Oui");
+                PlayerPhone.WaitFor(phone, "gm5share");
+                var videos = Path.Combine(phone.DataFolder, "firebase", "storage", "sample-project.example", "videos");
+                Assert.Equal(new[] { "Ana-freestyle-0.mp4" }, Directory.GetFiles(videos, "*.mp4").Select(Path.GetFileName));
+            }
+        }
     }
 }
