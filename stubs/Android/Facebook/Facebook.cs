@@ -30,9 +30,8 @@ namespace Xamarin.Facebook
     public class AccessToken : Java.Lang.Object
     {
         public string Token { get; }
-        public string UserName { get; }
         public ICollection<string> Permissions { get; }
-        AccessToken(string token, string userName, ICollection<string> permissions) { Token = token; UserName = userName; Permissions = permissions; }
+        AccessToken(string token, ICollection<string> permissions) { Token = token; Permissions = permissions; }
 
         static string TokenFile => Path.Combine(Android.Phone.Host.DataFolder, "facebook", "access_token");
 
@@ -42,13 +41,13 @@ namespace Xamarin.Facebook
             {
                 if (!File.Exists(TokenFile)) return null;
                 var lines = File.ReadAllLines(TokenFile);
-                return new AccessToken(lines[0], lines[1], lines[2].Split(','));
+                return new AccessToken(lines[0], lines[2].Split(','));
             }
         }
 
         internal static AccessToken Grant(string userName, ICollection<string> permissions)
         {
-            var token = new AccessToken(Guid.NewGuid().ToString("N"), userName, permissions);
+            var token = new AccessToken(Guid.NewGuid().ToString("N"), permissions);
             Directory.CreateDirectory(Path.GetDirectoryName(TokenFile));
             File.WriteAllLines(TokenFile, new[] { token.Token, userName, string.Join(",", permissions) });
             Accounts.Issue(token.Token, userName);

@@ -1,6 +1,5 @@
 // Stand-in for the sign-in providers' records: each token issued, with its account's name, in the phone's data folder.
 using System.IO;
-using Android.App;
 
 static class Accounts
 {

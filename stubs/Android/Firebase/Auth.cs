@@ -1,6 +1,5 @@
 // Stand-in for Firebase Auth: the signed-in user and the accounts the sign-in stand-ins issued, kept in the phone's data folder.
 using System.IO;
-using Android.App;
 
 namespace Firebase.Auth
 {
@@ -18,8 +17,7 @@ namespace Firebase.Auth
     public class FirebaseUser : Java.Lang.Object
     {
         public string DisplayName { get; }
-        public string ProviderId { get; }
-        internal FirebaseUser(string displayName, string providerId) { DisplayName = displayName; ProviderId = providerId; }
+        internal FirebaseUser(string displayName) { DisplayName = displayName; }
     }
 
     public class FirebaseAuth : Java.Lang.Object
@@ -27,7 +25,7 @@ namespace Firebase.Auth
         public static FirebaseAuth Instance { get; } = new FirebaseAuth();
         static string UserFile => Path.Combine(Android.Phone.Host.DataFolder, "firebase", "user");
 
-        public FirebaseUser CurrentUser => File.Exists(UserFile) ? new FirebaseUser(File.ReadAllLines(UserFile)[0], File.ReadAllLines(UserFile)[1]) : null;
+        public FirebaseUser CurrentUser => File.Exists(UserFile) ? new FirebaseUser(File.ReadAllLines(UserFile)[0]) : null;
 
         public Android.Gms.Tasks.Task SignInWithCredential(AuthCredential credential) => new Android.Gms.Tasks.Task(() =>
         {

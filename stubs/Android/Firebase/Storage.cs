@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using Android.App;
 
 namespace Firebase.Storage
 {
@@ -15,20 +14,19 @@ namespace Firebase.Storage
     public class StorageReference : Java.Lang.Object
     {
         readonly string bucket;
-        public string Path { get; }
-        internal StorageReference(string bucket, string path) { this.bucket = bucket; Path = path; }
-        public string Name => System.IO.Path.GetFileName(Path);
+        readonly string path;
+        internal StorageReference(string bucket, string path) { this.bucket = bucket; this.path = path; }
 
-        public StorageReference Child(string pathString) => new StorageReference(bucket, Path == "" ? pathString : Path + "/" + pathString);
+        public StorageReference Child(string pathString) => new StorageReference(bucket, path == "" ? pathString : path + "/" + pathString);
 
         public UploadTask PutFile(Android.Net.Uri uri, StorageMetadata metadata) => new UploadTask(() =>
         {
             if (!Android.Phone.Host.Network) throw new Java.Lang.Exception("A network error has occurred, please retry.");
-            var stored = System.IO.Path.Combine(Android.Phone.Host.DataFolder, "firebase", "storage", bucket, Path);
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(stored));
+            var stored = Path.Combine(Android.Phone.Host.DataFolder, "firebase", "storage", bucket, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(stored));
             File.Copy(uri.Path, stored, true);
-            var result = new StorageMetadata(metadata.CustomMetadata) { Name = Name, Path = Path, Bucket = bucket, SizeBytes = new FileInfo(stored).Length, DownloadUrl = Android.Net.Uri.FromFile(new Java.IO.File(stored)) };
-            File.WriteAllText(stored + ".metadata.json", JsonSerializer.Serialize(new { result.Name, result.Bucket, result.Path, result.SizeBytes, DownloadUrl = result.DownloadUrl.ToString(), result.CustomMetadata }, new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
+            var result = new StorageMetadata(metadata.CustomMetadata) { Name = Path.GetFileName(path), DownloadUrl = Android.Net.Uri.FromFile(new Java.IO.File(stored)) };
+            File.WriteAllText(stored + ".metadata.json", JsonSerializer.Serialize(new { result.Name, Bucket = bucket, Path = path, SizeBytes = new FileInfo(stored).Length, DownloadUrl = result.DownloadUrl.ToString(), result.CustomMetadata }, new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
             return new UploadTask.TaskSnapshot(result);
         });
     }
@@ -38,9 +36,6 @@ namespace Firebase.Storage
         internal Dictionary<string, string> CustomMetadata { get; }
         internal StorageMetadata(Dictionary<string, string> customMetadata) { CustomMetadata = new Dictionary<string, string>(customMetadata); }
         public string Name { get; internal set; }
-        public string Path { get; internal set; }
-        public string Bucket { get; internal set; }
-        public long SizeBytes { get; internal set; }
         public Android.Net.Uri DownloadUrl { get; internal set; }
         public string GetCustomMetadata(string key) => CustomMetadata.TryGetValue(key, out var value) ? value : null;
 

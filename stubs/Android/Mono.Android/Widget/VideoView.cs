@@ -21,9 +21,9 @@ namespace Android.Widget
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler Completion;
-        public int Duration { get; private set; }
+        int Duration { get; set; }
         public bool IsPlaying => playing != null;
-        public int CurrentPosition => playing == null ? position : Math.Min(Duration, position + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds);
+        int CurrentPosition => playing == null ? position : Math.Min(Duration, position + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds);
         public override string ScreenText => path == null ? null : $"{System.IO.Path.GetFileName(path)} {(IsPlaying ? "playing" : "paused")} {CurrentPosition}/{Duration} ms";
 
         public void SetVideoURI(Android.Net.Uri uri)
