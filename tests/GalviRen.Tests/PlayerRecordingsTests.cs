@@ -86,7 +86,7 @@ namespace GalviRen.Tests
                 Assert.Equal(File.ReadAllBytes(Path.Combine(phone.DataFolder, "files", "Videos", "freestyle-0.mp4")), File.ReadAllBytes(Path.Combine(movies, "freestyle-0.mp4")));
 
                 phone.Command("tap photos");
-                phone.Command("result OK Nowhere");
+                phone.Command("result CANCELED");
                 Assert.Contains("dialog: \"Erreur\" \"Export impossible : aucun dossier choisi.\"", phone.Command("screen"));
             }
         }
