@@ -46,6 +46,12 @@ namespace GalviRen.Droid
                 case Resource.Id.menu_stars:
                     ShowFragment(new VideoFragment(VideoCategories.Stars));
                     return true;
+                case Resource.Id.menu_record:
+                    ShowFragment(RecordFragment.NewInstance(GetString(Resource.String.title_record), false));
+                    return true;
+                case Resource.Id.menu_record_words:
+                    ShowFragment(RecordFragment.NewInstance(GetString(Resource.String.title_record_words), true));
+                    return true;
             }
             return base.OnOptionsItemSelected(item);
         }

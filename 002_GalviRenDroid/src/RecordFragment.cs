@@ -50,8 +50,6 @@ using Console = System.Console;
 using IPlayerEventListener = Com.Google.Android.Exoplayer2.IPlayerEventListener;
 using IWindowManager = Android.Views.IWindowManager;
 using File = Java.IO.File;
-using FileNotFoundException = Java.IO.FileNotFoundException;
-using Path = Android.Graphics.Path;
 using JavaSystem = Java.Lang.JavaSystem;
 using Uri = Android.Net.Uri;
 using Point = GalviRen.Maths.Point;
@@ -1013,7 +1011,7 @@ namespace GalviRen.Droid
                 logger.Log(TAG, string.Format("SRT Composition : Video Heigth {0} - Width {1} - CenterX {2} - CenterY {3} - recordedOrientation {4}", h, w, centerX, centerY, recordedOrientation));
 
                 var srtFileName = GetSrtFileName();
-                using (var file = new StreamWriter(srtFileName, false, Encoding.UTF8))
+                using (var file = new StreamWriter(srtFileName, false, System.Text.Encoding.UTF8))
                 {
                     file.WriteLine("[Script Info]");
                     file.WriteLine("ScriptType: v4.00+");

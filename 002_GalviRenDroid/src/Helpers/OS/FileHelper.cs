@@ -3,7 +3,7 @@ using Android.Content;
 
 namespace GalviRen.Droid.Helpers.OS
 {
-    public static class FileHelper
+    public static partial class FileHelper
     {
         /// <summary>
         /// Path of name in the given folder of the app's files dir; the folder is made when missing.

@@ -41,7 +41,9 @@ namespace Android.Content.PM
         Unspecified = -1,
         Landscape = 0,
         Portrait = 1,
-        Sensor = 4
+        Sensor = 4,
+        ReverseLandscape = 8,
+        ReversePortrait = 9
     }
 }
 

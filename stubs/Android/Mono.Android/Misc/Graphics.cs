@@ -8,7 +8,7 @@ namespace Android.Graphics
         public static Color LightGray => new Color(unchecked((int)0xFFD3D3D3));
         public static Color LightBlue => new Color(unchecked((int)0xFFADD8E6));
         public static Color ParseColor(string colorString) => new Color(unchecked((int)System.Convert.ToUInt32(colorString.TrimStart('#').PadLeft(8, 'F'), 16)));
-        public static explicit operator int(Color color) => color.argb;
+        public static implicit operator int(Color color) => color.argb;
         public override string ToString() => "#" + argb.ToString("X8");
     }
 
