@@ -24,6 +24,7 @@ namespace GalviRen.Droid
             OomExceptionHandler.Install(this);
             SetContentView(Resource.Layout.main);
             SetSupportActionBar(FindViewById<Toolbar>(Resource.Id.toolbar));
+            GetRecordingsDatabaseRef();
             ShowFragment(new VideoFragment(VideoCategories.MostRecent));
         }
 

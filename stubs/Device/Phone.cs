@@ -123,7 +123,7 @@ namespace GalviRen.Device
         static string Find<T>(string name, Func<T, string> action) where T : View
         {
             int id = Host.Id(name);
-            var view = Roots().Select(r => id != 0 ? r.FindViewById(id) : FindByImage(r, name)).FirstOrDefault(v => v != null);
+            var view = Roots().Select(r => id != 0 ? r.FindViewById(id) : FindShown(r, name)).FirstOrDefault(v => v != null);
             if (view == null)
                 return "no view " + name + " on screen";
             if (!(view is T found))
@@ -131,7 +131,7 @@ namespace GalviRen.Device
             return action(found);
         }
 
-        static View FindByImage(View view, string image) => view is ImageView found && found.Image == image ? found : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => FindByImage(group.GetChildAt(i), image)).FirstOrDefault(v => v != null) : null;
+        static View FindShown(View view, string shown) => (view as ImageView)?.Image == shown || (view as TextView)?.Text.Trim() == shown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => FindShown(group.GetChildAt(i), shown)).FirstOrDefault(v => v != null) : null;
 
         static Menu BuildMenu(Activity activity)
         {

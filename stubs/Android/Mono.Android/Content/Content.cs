@@ -32,6 +32,9 @@ namespace Android.Content
             {
                 case LayoutInflaterService: return new Android.Views.LayoutInflater(this);
                 case ConnectivityService: return new Android.Net.ConnectivityManager();
+                case WindowService: return new Android.Views.WindowManagerImpl();
+                case AudioService: return new Android.Media.AudioManager();
+                case WifiService: return new Android.Net.Wifi.WifiManager();
                 default: return null;
             }
         }

@@ -51,9 +51,10 @@ namespace Java.Lang
         public Throwable() { }
         public Throwable(string message) : base(message) { }
         public Throwable(string message, System.Exception cause) : base(message, cause) { }
-        public Throwable Cause => InnerException == null ? null : FromException(InnerException);
+        bool wraps;
+        public Throwable Cause => (wraps ? InnerException.InnerException : InnerException) is System.Exception cause ? FromException(cause) : null;
         public string LocalizedMessage => Message;
-        public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.GetType().FullName + ": " + e.Message, e);
+        public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.GetType().FullName + ": " + e.Message, e) { wraps = true };
         public void Dispose() { }
     }
 

@@ -129,9 +129,11 @@ namespace Android.Media
                 File.WriteAllBytes(pcmFile, pcm.ToArray());
                 args.AddRange(new[] { "-f", "s16le", "-ar", audio.GetInteger(MediaFormat.KeySampleRate).ToString(), "-ac", audio.GetInteger(MediaFormat.KeyChannelCount).ToString(), "-i", pcmFile, "-c:a", "aac" });
             }
-            args.AddRange(new[] { "-c:v", "libx264", "-preset", "ultrafast", "-pix_fmt", "yuv420p", "-metadata:s:v:0", "rotate=" + rotation, "-f", "mp4", path });
+            args.AddRange(new[] { "-c:v", "libx264", "-preset", "ultrafast", "-pix_fmt", "yuv420p", "-f", "mp4", path + ".mp4" });
             Host.Run("ffmpeg", args.ToArray());
+            Host.Run("ffmpeg", "-y", "-v", "error", "-i", path + ".mp4", "-c", "copy", "-metadata:s:v:0", "rotate=" + rotation, "-f", "mp4", path);
             File.Delete(pcmFile);
+            File.Delete(path + ".mp4");
         }
     }
 
