@@ -92,6 +92,12 @@ namespace Android.OS
         Access = 1, Modify = 2, Attrib = 4, CloseWrite = 8, CloseNowrite = 16, Open = 32, MovedFrom = 64, MovedTo = 128, Create = 256, Delete = 512, DeleteSelf = 1024, MoveSelf = 2048
     }
 
+    public partial class Handler
+    {
+        public bool SendMessage(Message msg) => looper.Post(() => HandleMessage(msg));
+        public Message ObtainMessage(int what, Java.Lang.Object obj) => new Message { What = what, Obj = obj };
+    }
+
     public abstract partial class FileObserver : Java.Lang.Object
     {
         protected FileObserver(string path, FileObserverEvents mask) { }
@@ -216,6 +222,11 @@ namespace Java.Lang
         public Thread() { }
         public Thread(IRunnable runnable) { this.runnable = runnable; }
         public void Start() => new System.Threading.Thread(runnable.Run) { IsBackground = true }.Start();
+    }
+
+    public static partial class JavaSystem
+    {
+        public static long NanoTime() => System.Diagnostics.Stopwatch.GetTimestamp() * (1000000000L / System.Diagnostics.Stopwatch.Frequency);
     }
 }
 
