@@ -80,7 +80,7 @@ namespace Android.Systems
     public static partial class Os
     {
         public static void Setenv(string name, string value, bool overwrite) { if (overwrite || Environment.GetEnvironmentVariable(name) == null) Environment.SetEnvironmentVariable(name, value); }
-        public static void Chmod(string path, int mode) => File.SetUnixFileMode(path, (UnixFileMode)mode);
+        public static void Chmod(string path, int mode) { if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(path, (UnixFileMode)mode); }
     }
 }
 
