@@ -1,12 +1,10 @@
-// Stand-in for the Java.Nio buffers of Mono.Android that the recording chain passes around: a byte array with a position and a limit.
-using System;
-
+// Stand-in for the Java.Nio buffers that the recording chain passes around (a byte array with a position), Java.IO.DataOutputStream and Object.JavaFinalize of Mono.Android.
 namespace Java.Nio
 {
     public partial class Buffer : Java.Lang.Object
     {
-        protected int position, limit;
-        public int Remaining() => limit - position;
+        protected int position;
+        public Buffer Position(int newPosition) { position = newPosition; return this; }
     }
 
     public sealed partial class ByteOrder : Java.Lang.Object
@@ -17,23 +15,19 @@ namespace Java.Nio
     public partial class ByteBuffer : Buffer
     {
         internal byte[] Array;
-        public static ByteBuffer Allocate(int capacity) => new ByteBuffer { Array = new byte[capacity], limit = capacity };
+        public static ByteBuffer Allocate(int capacity) => new ByteBuffer { Array = new byte[capacity] };
         public static ByteBuffer AllocateDirect(int capacity) => Allocate(capacity);
         public ByteBuffer Order(ByteOrder order) => this;
         public FloatBuffer AsFloatBuffer() => new FloatBuffer(Array.Length / 4);
-        public Buffer Clear() { position = 0; limit = Array.Length; return this; }
+        public Buffer Clear() { position = 0; return this; }
         public ByteBuffer Put(byte[] src, int offset, int length) { System.Array.Copy(src, offset, Array, position, length); position += length; return this; }
-        public ByteBuffer Get(byte[] dst, int offset, int length) { System.Array.Copy(Array, position, dst, offset, length); position += length; return this; }
-        public Buffer Position(int newPosition) { position = newPosition; return this; }
-        public Buffer Limit(int newLimit) { limit = newLimit; return this; }
     }
 
     public partial class FloatBuffer : Buffer
     {
         readonly float[] values;
-        internal FloatBuffer(int capacity) { values = new float[capacity]; limit = capacity; }
+        internal FloatBuffer(int capacity) { values = new float[capacity]; }
         public FloatBuffer Put(float[] src) { System.Array.Copy(src, 0, values, position, src.Length); position += src.Length; return this; }
-        public Buffer Position(int newPosition) { position = newPosition; return this; }
     }
 }
 

@@ -66,9 +66,8 @@ namespace Android.Net.Wifi
     {
         public partial class WifiLock : Java.Lang.Object
         {
-            public bool IsHeld { get; private set; }
-            public void Acquire() => IsHeld = true;
-            public void Release() => IsHeld = false;
+            public void Acquire() { }
+            public void Release() { }
         }
 
         public WifiLock CreateWifiLock(WifiMode lockType, string tag) => new WifiLock();
@@ -111,7 +110,6 @@ namespace Android.Util
     {
         readonly SortedDictionary<int, int> values = new SortedDictionary<int, int>();
         public void Append(int key, int value) => values[key] = value;
-        public int Get(int key) => values.TryGetValue(key, out var value) ? value : 0;
     }
 }
 
