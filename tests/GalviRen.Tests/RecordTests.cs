@@ -67,7 +67,12 @@ namespace GalviRen.Tests
             Assert.Matches("\"DJ Kourt\"\\s+row 1:\\s+trackSelected ImageView.*\\s+trackName TextView: \"Bitume \"\\s+row 2:\\s+trackName TextView: \"Nuit blanche \"\\s+row 3:\\s+trackGroupName TextView: \"Le Labo Beats\"", phone.Command("screen"));
             phone.Command("child tracks_list_view 1 0");
             Assert.DoesNotContain("trackGroupName", phone.Command("tap play") + phone.Command("screen"));
-            Until(s => s.Contains("ic_play_arrow") && !s.Contains("progressBar"));
+            Until(s => s.Contains("ic_pause") && !s.Contains("progressBar"));
+            phone.Command("tap play");
+            phone.Command("wait 4");
+            Assert.False(System.IO.File.Exists(File("Audio", "trackid-104.mp3")));
+            phone.Command("tap play");
+            Until(s => s.Contains("ic_play_arrow"));
             Assert.True(System.IO.File.Exists(File("Audio", "trackid-104.mp3")));
             phone.Command("tap play");
             Until(s => !s.Contains("progressBar"));
