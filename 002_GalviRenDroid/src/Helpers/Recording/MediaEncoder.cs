@@ -18,7 +18,6 @@ namespace GalviRen.Droid.Helpers.Recording
             void OnStopped(MediaEncoder encoder);
         }
 
-        private const string TAG = "MediaEncoder";
         protected const int TIMEOUT_USEC = 10000;
 
         protected readonly object sync = new object();
@@ -142,14 +141,7 @@ namespace GalviRen.Droid.Helpers.Recording
 
         protected virtual void Release()
         {
-            try
-            {
-                listener?.OnStopped(this);
-            }
-            catch (Exception e)
-            {
-                logger.LogError(TAG, "failed OnStopped", e);
-            }
+            listener?.OnStopped(this);
             isCapturing = false;
             if (mediaCodec != null)
             {
