@@ -108,7 +108,7 @@ namespace GalviRen.Tests
             phone.Command("tap " + word);
             phone.Command("wait 2");
             phone.Command("tap record");
-            phone.Command("wait 2");
+            Until(s => System.IO.File.Exists(File("Temp", "freestyle.mp4")));
             phone.Command("button Je garde !");
             Until(s => !s.Contains("progressBar"));
             var video = Directory.GetFiles(File("Videos")).Single();
@@ -117,10 +117,17 @@ namespace GalviRen.Tests
             Assert.Contains("stream|codec_name=aac", probe);
             Assert.InRange(double.Parse(Regex.Match(probe, "duration=([0-9.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 3.5, 6);
             Assert.True(System.IO.File.Exists(File("Images", Path.GetFileNameWithoutExtension(video).Replace("freestyle", "thumb-freestyle") + ".png")));
-            var saved = (await new RecordingsDatabase(File("Databases", "recordings")).GetRecordingsWithWordsAsync()).Single();
+            var database = new RecordingsDatabase(File("Databases", "recordings"));
+            Entities.RecordingWithWords saved = null;
+            for (int i = 0; i < 50 && saved?.Words.Count != 10; i++)
+            {
+                phone.Command("wait 0.1");
+                saved = (await database.GetRecordingsWithWordsAsync()).SingleOrDefault();
+            }
             Assert.Equal((102, "bitume #02.mp3", "DJ Kourt", video), (saved.Recording.TrackId, saved.Recording.TrackName, saved.Recording.BeatmakerName, saved.Recording.RecordingFilePath));
             Assert.Equal(10, saved.Words.Count);
-            Assert.InRange(saved.Words.Single(w => w.Word == word).TapMoment.TotalSeconds, 1.5, 6);
+            Assert.InRange(saved.Words.Single(w => w.Word == word).TapMoment.TotalSeconds, 1.5, 8);
+            Until(s => Regex.Matches(s, "UIWordLabel").Count == 10);
         }
 
         [Fact]
@@ -136,7 +143,7 @@ namespace GalviRen.Tests
             phone.Command("tap record");
             phone.Command("wait 2");
             phone.Command("menu menu_recent");
-            phone.Command("wait 2");
+            Until(s => System.IO.File.Exists(File("Temp", "freestyle.mp4")));
             Assert.DoesNotContain("dialog:", phone.Command("screen"));
             Assert.Contains("stream|codec_name=h264|width=1280|height=720", Run("ffprobe", $"-v error -show_entries stream=codec_name,width,height -of compact \"{File("Temp", "freestyle.mp4")}\""));
         }

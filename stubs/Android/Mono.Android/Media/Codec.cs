@@ -131,7 +131,8 @@ namespace Android.Media
             }
             args.AddRange(new[] { "-c:v", "libx264", "-preset", "ultrafast", "-pix_fmt", "yuv420p", "-f", "mp4", path + ".mp4" });
             Host.Run("ffmpeg", args.ToArray());
-            Host.Run("ffmpeg", "-y", "-v", "error", "-i", path + ".mp4", "-c", "copy", "-metadata:s:v:0", "rotate=" + rotation, "-f", "mp4", path);
+            Host.Run("ffmpeg", "-y", "-v", "error", "-i", path + ".mp4", "-c", "copy", "-metadata:s:v:0", "rotate=" + rotation, "-f", "mp4", path + ".part");
+            File.Move(path + ".part", path, true);
             File.Delete(pcmFile);
             File.Delete(path + ".mp4");
         }
