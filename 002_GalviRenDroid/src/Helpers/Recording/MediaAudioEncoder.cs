@@ -1,8 +1,6 @@
 using System;
-using System.Threading;
 using Android.Media;
 using Java.Lang;
-using Math = System.Math;
 
 namespace GalviRen.Droid.Helpers.Recording
 {

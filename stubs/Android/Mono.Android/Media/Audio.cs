@@ -1,5 +1,4 @@
 // Stand-in for the audio of Mono.Android: AudioRecord reads the phone's microphone WAV (silence when unset) in real time; AudioManager answers from the headphones setting.
-using System;
 using System.Diagnostics;
 using Android.Phone;
 
