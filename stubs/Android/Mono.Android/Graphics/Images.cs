@@ -43,8 +43,7 @@ namespace Android.Graphics
 
     public partial class Rect : Java.Lang.Object
     {
-        public int Left, Top, Right, Bottom;
-        public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public void Set(int left, int top, int right, int bottom) { }
     }
 
     public partial class Canvas : Java.Lang.Object

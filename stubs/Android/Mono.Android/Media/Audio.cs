@@ -4,12 +4,12 @@ using Android.Phone;
 
 namespace Android.Media
 {
-    public enum AudioSource { Default = 0, Mic = 1, Camcorder = 5 }
+    public enum AudioSource { Default = 0, Camcorder = 5 }
     public enum ChannelIn { Mono = 16, Stereo = 12 }
     public enum Encoding { Pcm16bit = 2 }
     public enum State { Uninitialized = 0, Initialized = 1 }
     public enum RecordState { Stopped = 1, Recording = 3 }
-    public enum TrackStatus { Success = 0, Error = -1, ErrorBadValue = -2 }
+    public enum TrackStatus { Error = -1, ErrorBadValue = -2 }
 
     public partial class AudioRecord : Java.Lang.Object
     {

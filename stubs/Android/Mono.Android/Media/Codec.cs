@@ -13,7 +13,7 @@ namespace Android.Media
 {
     public enum MediaCodecCapabilities { Formatsurface = 2130708361 }
     public enum MediaCodecProfileType { Aacobjectlc = 2 }
-    public enum MediaCodecConfigFlags { None = 0, Encode = 1 }
+    public enum MediaCodecConfigFlags { Encode = 1 }
     [Flags] public enum MediaCodecBufferFlags { None = 0, CodecConfig = 2, EndOfStream = 4 }
     public enum MuxerOutputType { Mpeg4 = 0 }
     public enum ThumbnailKind { MiniKind = 1 }

@@ -8,7 +8,7 @@ using Android.Util;
 
 namespace Android.Opengl
 {
-    public enum Rendermode { WhenDirty = 0, Continuously = 1 }
+    public enum Rendermode { WhenDirty = 0 }
 
     public partial class GLSurfaceView : Android.Views.View
     {
