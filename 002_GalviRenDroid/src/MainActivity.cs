@@ -24,6 +24,7 @@ namespace GalviRen.Droid
             OomExceptionHandler.Install(this);
             SetContentView(Resource.Layout.main);
             SetSupportActionBar(FindViewById<Toolbar>(Resource.Id.toolbar));
+            GetRecordingsDatabaseRef();
             ShowFragment(new VideoFragment(VideoCategories.MostRecent));
         }
 
@@ -45,6 +46,12 @@ namespace GalviRen.Droid
                     return true;
                 case Resource.Id.menu_stars:
                     ShowFragment(new VideoFragment(VideoCategories.Stars));
+                    return true;
+                case Resource.Id.menu_record:
+                    ShowFragment(RecordFragment.NewInstance(GetString(Resource.String.title_record), false));
+                    return true;
+                case Resource.Id.menu_record_words:
+                    ShowFragment(RecordFragment.NewInstance(GetString(Resource.String.title_record_words), true));
                     return true;
                 case Resource.Id.menu_recordings:
                     ShowFragment(new RecordingsFragment());

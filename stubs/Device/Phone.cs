@@ -122,13 +122,15 @@ namespace GalviRen.Device
 
         static string Find<T>(string name, Func<T, string> action) where T : View
         {
-            var view = Host.Ids(name).SelectMany(id => Roots().Select(r => r.FindViewById(id))).FirstOrDefault(v => v != null);
+            var view = Host.Ids(name).SelectMany(id => Roots().Select(r => r.FindViewById(id))).FirstOrDefault(v => v != null) ?? Roots().Select(r => FindShown(r, name)).FirstOrDefault(v => v != null);
             if (view == null)
                 return "no view " + name + " on screen";
             if (!(view is T found))
                 return name + " is a " + view.GetType().Name + ", not a " + typeof(T).Name;
             return action(found);
         }
+
+        static View FindShown(View view, string shown) => (view as ImageView)?.Image == shown || (view as TextView)?.Text.Trim() == shown ? view : view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => FindShown(group.GetChildAt(i), shown)).FirstOrDefault(v => v != null) : null;
 
         static Menu BuildMenu(Activity activity)
         {

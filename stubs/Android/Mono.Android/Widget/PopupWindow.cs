@@ -21,9 +21,3 @@ namespace Android.Widget
         public void Dismiss() => Host.Popups.Remove(ContentView);
     }
 }
-
-namespace Android.Views
-{
-    [System.Flags]
-    public enum GravityFlags { Bottom = 80 }
-}
