@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using GalviRen.Device;
+using GalviRen.Droid.Helpers;
 using GalviRen.Droid.Helpers.Firebase;
 using Xunit;
 
@@ -15,8 +18,14 @@ namespace GalviRen.Tests
         public UnstartedPartsTests()
         {
             TestService.EnsureStarted();
-            Environment.SetEnvironmentVariable("GALVIREN_PHONE_DATA", Path.Combine(Path.GetTempPath(), "galviren-parts-" + Guid.NewGuid().ToString("N")));
+            var data = Path.Combine(Path.GetTempPath(), "galviren-parts-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            var mic = Path.Combine(data, "mic.wav");
+            Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "sine=f=440:d=2", "-filter:a", "volume=4", mic }).WaitForExit();
+            Environment.SetEnvironmentVariable("GALVIREN_PHONE_DATA", data);
+            Environment.SetEnvironmentVariable("GALVIREN_PHONE_MIC", mic);
             phone = Phone.Start();
+            Environment.SetEnvironmentVariable("GALVIREN_PHONE_MIC", null);
         }
 
         public void Dispose() => phone.Dispose();
@@ -35,6 +44,42 @@ namespace GalviRen.Tests
                 Thread.Sleep(100);
             Assert.Equal(new[] { "Bob", "Ana" }, added.FirebaseItems.ConvertAll(x => x.ArtistName));
             Assert.Equal("DJ", added.FirebaseItems[1].BeatmakerName);
+        }
+    
+        [Fact]
+        public void MicrophoneIsRecordedToAWaveWithTheGainClamped()
+        {
+            var wav = Path.Combine(phone.DataFolder, "voice.wav");
+            var recorder = RxAudioRecord.Builder.Instance(wav).Build();
+            var ended = new ManualResetEventSlim();
+            recorder.OnEndEventHandler += (s, e) => ended.Set();
+            recorder.Start(4f);
+            Thread.Sleep(1000);
+            recorder.Stop();
+            Assert.True(ended.Wait(5000));
+            var bytes = File.ReadAllBytes(wav);
+            Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
+            Assert.Equal(44100, BitConverter.ToInt32(bytes, 24));
+            Assert.Equal(bytes.Length - 44, BitConverter.ToInt32(bytes, 40));
+            var samples = Enumerable.Range(0, (bytes.Length - 44) / 2).Select(i => BitConverter.ToInt16(bytes, 44 + i * 2)).ToList();
+            Assert.Equal(short.MaxValue, samples.Max());
+            Assert.Equal(short.MinValue, samples.Min());
+        }
+
+        [Fact]
+        public void WritingTheWatchedFileReportsItsSize()
+        {
+            var observer = new RecordingFileObserver(phone.DataFolder, "take.mp4");
+            FileModifiedEventArgs modified = null;
+            observer.OnFileModified += (s, e) => modified = e;
+            observer.StartWatching();
+            File.WriteAllText(Path.Combine(phone.DataFolder, "other.mp4"), "x");
+            File.WriteAllText(Path.Combine(phone.DataFolder, "take.mp4"), "12345");
+            for (int i = 0; i < 50 && modified == null; i++)
+                Thread.Sleep(100);
+            observer.StopWatching();
+            Assert.Equal("take.mp4", modified.Path);
+            Assert.Equal(5, modified.FileSize);
         }
     }
 }

@@ -99,8 +99,21 @@ namespace Android.OS
 
     public abstract partial class FileObserver : Java.Lang.Object
     {
-        protected FileObserver(string path, FileObserverEvents mask) { }
+        readonly FileSystemWatcher watcher;
+
+        protected FileObserver(string path, FileObserverEvents mask)
+        {
+            watcher = new FileSystemWatcher(path);
+            void Report(FileObserverEvents e, string name) { if ((mask & e) != 0) OnEvent(e, name); }
+            watcher.Created += (s, e) => Report(FileObserverEvents.Create, e.Name);
+            watcher.Changed += (s, e) => Report(FileObserverEvents.Modify, e.Name);
+            watcher.Deleted += (s, e) => Report(FileObserverEvents.Delete, e.Name);
+            watcher.Renamed += (s, e) => { Report(FileObserverEvents.MovedFrom, e.OldName); Report(FileObserverEvents.MovedTo, e.Name); };
+        }
+
         public abstract void OnEvent(FileObserverEvents e, string path);
+        public void StartWatching() => watcher.EnableRaisingEvents = true;
+        public void StopWatching() => watcher.EnableRaisingEvents = false;
     }
 }
 
