@@ -434,10 +434,6 @@ namespace GalviRen.Droid
                     return;
                 }
             }
-            else if (requestCode == 10)
-            {
-                ErrorDialog er = new ErrorDialog(Resources.GetString(Resource.String.export_impossible_no_dir_chosen));
-            }
             else if (requestCode == 20)
             {
                 logger.Log(TAG, "Facebook CallbackManager execute OnActivityResult");

@@ -12,8 +12,8 @@ namespace GalviRen.Droid
     /// </summary>
     public class TracksAdapter : BaseExpandableListAdapter
     {
-        private readonly Activity context;
-        private readonly List<MediaGroup> groups;
+        private Activity context;
+        private List<MediaGroup> groups;
         private int selectedGroup = -1;
         private int selectedChild = -1;
 
@@ -30,11 +30,20 @@ namespace GalviRen.Droid
             NotifyDataSetChanged();
         }
 
-        public override int GroupCount => groups.Count;
+        public override int GroupCount
+        {
+            get { return groups.Count; }
+        }
 
-        public override int GetChildrenCount(int groupPosition) => groups[groupPosition].mediaGroupList?.Count ?? 0;
+        public override int GetChildrenCount(int groupPosition)
+        {
+            return groups[groupPosition].mediaGroupList?.Count ?? 0;
+        }
 
-        public override bool IsChildSelectable(int groupPosition, int childPosition) => true;
+        public override bool IsChildSelectable(int groupPosition, int childPosition)
+        {
+            return true;
+        }
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)
         {

@@ -1,4 +1,4 @@
-// The stand-in phone's C# API: Start() runs the app's launcher activity, Command(line) answers each command of DESIGN.md.
+// The stand-in phone's C# API: Start() runs the app's launcher activity, Command(line) answers each command of the README.
 using System;
 using System.Collections.Generic;
 using System.Linq;

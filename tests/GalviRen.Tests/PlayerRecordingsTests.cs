@@ -87,6 +87,10 @@ namespace GalviRen.Tests
 
                 phone.Command("tap photos");
                 phone.Command("result CANCELED");
+                Assert.DoesNotContain("dialog:", phone.Command("screen"));
+
+                phone.Command("tap photos");
+                phone.Command("result OK NoSuchFolder");
                 Assert.Contains("dialog: \"Erreur\" \"Export impossible : aucun dossier choisi.\"", phone.Command("screen"));
             }
         }

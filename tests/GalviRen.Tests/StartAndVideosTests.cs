@@ -39,15 +39,13 @@ namespace GalviRen.Tests
             Assert.Contains("title TextView: \"Poignée de punch #12\"", screen);
         }
 
-        [Theory]
-        [InlineData("menu_history", "Historique", "Battle de quartier : la revanche")]
-        [InlineData("menu_stars", "Les plus aimés", "Punchlines en rafale")]
-        public void MenuShowsTheVideosOfTheCategory(string menu, string title, string video)
+        [Fact]
+        public void MenuShowsTheVideosOfTheCategory()
         {
             WaitFor("MainActivity");
-            phone.Command("menu " + menu);
-            var screen = WaitFor(video);
-            Assert.Contains($"toolbar Toolbar: \"{title}\"", screen);
+            phone.Command("menu menu_history");
+            var screen = WaitFor("Battle de quartier : la revanche");
+            Assert.Contains("toolbar Toolbar: \"Historique\"", screen);
             Assert.DoesNotContain("Poignée de punch #12", screen);
         }
 

@@ -11,10 +11,10 @@ namespace GalviRen.Droid.Helpers
     /// </summary>
     public class CustomHttpDataSourceFactory : Java.Lang.Object, IDataSourceFactory
     {
-        private readonly string userAgent;
-        private readonly ITransferListener listener;
-        private readonly IPredicate contentTypePredicate;
-        private readonly string path;
+        private string userAgent;
+        private ITransferListener listener;
+        private IPredicate contentTypePredicate;
+        private string path;
 
         public CustomHttpDataSourceFactory(string userAgent, ITransferListener listener, IPredicate contentTypePredicate, string path)
         {
@@ -31,8 +31,8 @@ namespace GalviRen.Droid.Helpers
 
         private class FileWritingDataSource : Java.Lang.Object, IDataSource
         {
-            private readonly IDataSource upstream;
-            private readonly string path;
+            private IDataSource upstream;
+            private string path;
             private FileStream output;
 
             public FileWritingDataSource(IDataSource upstream, string path)
@@ -41,7 +41,10 @@ namespace GalviRen.Droid.Helpers
                 this.path = path;
             }
 
-            public Uri Uri => upstream.Uri;
+            public Uri Uri
+            {
+                get { return upstream.Uri; }
+            }
 
             public long Open(DataSpec dataSpec)
             {

@@ -9,7 +9,7 @@ namespace GalviRen.Droid.Helpers
     /// </summary>
     public class ExoPlayerEventListener : Object, IPlayerEventListener
     {
-        private readonly RecordFragment fragment;
+        private RecordFragment fragment;
 
         public ExoPlayerEventListener(RecordFragment fragment)
         {

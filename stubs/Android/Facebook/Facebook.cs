@@ -67,7 +67,6 @@ namespace Xamarin.Facebook
         static Profile current;
         protected ProfileTracker() { StartTracking(); }
         public void StartTracking() { lock (trackers) trackers.Add(this); }
-        public void StopTracking() { lock (trackers) trackers.Remove(this); }
         protected abstract void OnCurrentProfileChanged(Profile oldProfile, Profile currentProfile);
 
         internal static void SetCurrentProfile(Profile profile)

@@ -7,11 +7,7 @@ using Xamarin.Facebook.Share.Model;
 
 namespace Xamarin.Facebook.Share
 {
-    public class SharerResult : Java.Lang.Object
-    {
-        public string PostId { get; }
-        internal SharerResult(string postId) { PostId = postId; }
-    }
+    public class SharerResult : Java.Lang.Object { }
 }
 
 namespace Xamarin.Facebook.Share.Model
@@ -64,7 +60,7 @@ namespace Xamarin.Facebook.Share.Widget
 {
     public class ShareDialog : Java.Lang.Object
     {
-        public enum Mode { Automatic, Native, Web, Feed }
+        public enum Mode { Native, Feed }
 
         readonly Activity activity;
         int requestCode;
@@ -86,7 +82,7 @@ namespace Xamarin.Facebook.Share.Widget
                     var posts = Path.Combine(Android.Phone.Host.DataFolder, "facebook", "posts");
                     Directory.CreateDirectory(posts);
                     File.WriteAllLines(Path.Combine(posts, postId), new[] { shown.Video.LocalUrl.Path, shown.ShareHashtag?.Hashtag ?? "", answer ?? "" });
-                    callback.OnSuccess(new SharerResult(postId));
+                    callback.OnSuccess(new SharerResult());
                 }
                 else if (string.IsNullOrEmpty(answer)) callback.OnCancel();
                 else callback.OnError(new FacebookException(answer));

@@ -18,7 +18,6 @@ namespace Android.Support.V7.App
         readonly Android.Support.V7.Widget.Toolbar toolbar;
         internal ActionBar(Android.Support.V7.Widget.Toolbar toolbar) { this.toolbar = toolbar; }
         public void Show() => toolbar.Visibility = ViewStates.Visible;
-        public void Hide() => toolbar.Visibility = ViewStates.Gone;
         public void SetWindowTitle(string title) => toolbar.Title = title;
     }
 
@@ -62,7 +61,6 @@ namespace Android.Support.V7.Widget
 {
     public partial class Toolbar : ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Title { get; set; }
         public override string ScreenText => Title == null ? null : "\"" + Title + "\"";

@@ -8,7 +8,6 @@ namespace Android.Support.V4.Widget
 {
     public partial class SwipeRefreshLayout : ViewGroup
     {
-        public SwipeRefreshLayout(Context context) : base(context) { }
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler Refresh;

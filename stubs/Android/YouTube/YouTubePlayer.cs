@@ -34,7 +34,6 @@ namespace Com.Google.Android.Youtube.Player
 
     public partial class YouTubePlayerView : ViewGroup, IYouTubePlayerProvider, IYouTubePlayer
     {
-        public YouTubePlayerView(Context context) : base(context) { }
         public YouTubePlayerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string VideoId { get; private set; }

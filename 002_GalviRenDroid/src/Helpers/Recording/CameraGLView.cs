@@ -23,19 +23,15 @@ namespace GalviRen.Droid.Helpers.Recording
         }
 
         private const string TAG = "CameraGLView";
-        private readonly ILogger logger = new Logger();
-        private readonly CameraSurfaceRenderer renderer;
-        private readonly object cameraSync = new object();
+        private ILogger logger = new Logger();
+        private CameraSurfaceRenderer renderer;
+        private object cameraSync = new object();
         private Camera camera;
         private CameraFacing cameraFacing = CameraFacing.Front;
         private ScaleMode scaleMode = ScaleMode.SCALE_STRETCH_FIT;
         private int videoWidth = 1280;
         private int videoHeight = 720;
         private int rotation;
-
-        public CameraGLView(Context context) : this(context, null)
-        {
-        }
 
         public CameraGLView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -76,14 +72,23 @@ namespace GalviRen.Droid.Helpers.Recording
             cameraFacing = facing;
         }
 
-        public int GetVideoWidth() => videoWidth;
+        public int GetVideoWidth()
+        {
+            return videoWidth;
+        }
 
-        public int GetVideoHeight() => videoHeight;
+        public int GetVideoHeight()
+        {
+            return videoHeight;
+        }
 
         /// <summary>
         /// Degrees the recorded frames are turned from the display, for the camera in use.
         /// </summary>
-        public int GetRotation() => rotation;
+        public int GetRotation()
+        {
+            return rotation;
+        }
 
         public CameraFacing SwitchCamera()
         {
@@ -142,9 +147,9 @@ namespace GalviRen.Droid.Helpers.Recording
 
         private class CameraSurfaceRenderer : Java.Lang.Object, GLSurfaceView.IRenderer, SurfaceTexture.IOnFrameAvailableListener
         {
-            private readonly CameraGLView parent;
-            private readonly float[] texMatrix = new float[16];
-            private readonly float[] mvpMatrix = new float[16];
+            private CameraGLView parent;
+            private float[] texMatrix = new float[16];
+            private float[] mvpMatrix = new float[16];
             private TextureDrawer drawer;
             private int textureId;
             private int viewWidth;
@@ -254,13 +259,13 @@ namespace GalviRen.Droid.Helpers.Recording
             private static readonly float[] VERTICES = { 1f, 1f, -1f, 1f, 1f, -1f, -1f, -1f };
             private static readonly float[] TEXCOORDS = { 1f, 1f, 0f, 1f, 1f, 0f, 0f, 0f };
 
-            private readonly int program;
-            private readonly int positionLocation;
-            private readonly int textureCoordLocation;
-            private readonly int mvpMatrixLocation;
-            private readonly int texMatrixLocation;
-            private readonly FloatBuffer vertices = ToBuffer(VERTICES);
-            private readonly FloatBuffer texCoords = ToBuffer(TEXCOORDS);
+            private int program;
+            private int positionLocation;
+            private int textureCoordLocation;
+            private int mvpMatrixLocation;
+            private int texMatrixLocation;
+            private FloatBuffer vertices = ToBuffer(VERTICES);
+            private FloatBuffer texCoords = ToBuffer(TEXCOORDS);
 
             public TextureDrawer()
             {

@@ -20,23 +20,27 @@ namespace GalviRen.Droid.Helpers.Recording
 
         protected const int TIMEOUT_USEC = 10000;
 
-        protected readonly object sync = new object();
-        protected readonly ILogger logger = new Logger();
-        protected readonly IMediaEncoderListener listener;
+        protected object sync = new object();
+        protected ILogger logger = new Logger();
+        protected IMediaEncoderListener listener;
         protected volatile bool isCapturing;
         protected volatile bool requestStop;
         protected bool isEOS;
         protected MediaCodec mediaCodec;
-        private readonly MediaMuxerWrapper muxer;
+        private MediaMuxerWrapper muxer;
         private int requestDrain;
         private bool muxerStarted;
         private int trackIndex;
         private long prevOutputPTSUs;
-        private readonly MediaCodec.BufferInfo bufferInfo = new MediaCodec.BufferInfo();
+        private MediaCodec.BufferInfo bufferInfo = new MediaCodec.BufferInfo();
 
         protected MediaEncoder(MediaMuxerWrapper muxer, IMediaEncoderListener listener)
         {
-            this.muxer = muxer ?? throw new ArgumentNullException(nameof(muxer));
+            if (muxer == null)
+            {
+                throw new ArgumentNullException(nameof(muxer));
+            }
+            this.muxer = muxer;
             this.listener = listener;
             muxer.AddEncoder(this);
             lock (sync)

@@ -13,8 +13,8 @@ namespace GalviRen.Droid.Helpers.Recording
     public class MediaMuxerWrapper
     {
         private const string TAG = "MediaMuxerWrapper";
-        private readonly ILogger logger = new Logger();
-        private readonly MediaMuxer mediaMuxer;
+        private ILogger logger = new Logger();
+        private MediaMuxer mediaMuxer;
         private int encoderCount;
         private int startedCount;
         private bool isStarted;
@@ -60,11 +60,19 @@ namespace GalviRen.Droid.Helpers.Recording
         {
             if (encoder is MediaVideoEncoder)
             {
-                videoEncoder = videoEncoder == null ? encoder : throw new ArgumentException("Video encoder already added.");
+                if (videoEncoder != null)
+                {
+                    throw new ArgumentException("Video encoder already added.");
+                }
+                videoEncoder = encoder;
             }
             else if (encoder is MediaAudioEncoder)
             {
-                audioEncoder = audioEncoder == null ? encoder : throw new ArgumentException("Audio encoder already added.");
+                if (audioEncoder != null)
+                {
+                    throw new ArgumentException("Audio encoder already added.");
+                }
+                audioEncoder = encoder;
             }
             encoderCount = (videoEncoder != null ? 1 : 0) + (audioEncoder != null ? 1 : 0);
         }

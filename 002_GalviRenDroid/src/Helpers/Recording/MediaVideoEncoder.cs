@@ -18,11 +18,11 @@ namespace GalviRen.Droid.Helpers.Recording
         private const int FRAME_RATE = 25;
         private const float BPP = 0.25f;
 
-        private readonly int width;
-        private readonly int height;
-        private readonly int rotation;
-        private readonly CameraFacing facing;
-        private readonly float[] identityMatrix = new float[16];
+        private int width;
+        private int height;
+        private int rotation;
+        private CameraFacing facing;
+        private float[] identityMatrix = new float[16];
         private Surface inputSurface;
         private EGLDisplay eglDisplay;
         private EGLSurface eglSurface;

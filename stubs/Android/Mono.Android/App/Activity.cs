@@ -14,8 +14,7 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        Ok = -1,
-        FirstUser = 1
+        Ok = -1
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -34,10 +33,6 @@ namespace Android.App
 
     public partial class Activity : ContextWrapper
     {
-        internal Activity Caller;
-        internal int RequestCode = -1;
-        Result resultCode = Result.Canceled;
-        Intent resultData;
         bool created, started, resumed;
 
         public Activity()
@@ -90,12 +85,6 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) => Host.Post(() => Host.Launch(intent, this, requestCode));
         public override void StartActivity(Intent intent) => Host.Post(() => Host.Launch(intent, this, -1));
 
-        public void SetResult(Result resultCode, Intent data = null)
-        {
-            this.resultCode = resultCode;
-            resultData = data;
-        }
-
         public void FinishAndRemoveTask() => Finish();
 
         public void Finish() => RunOnUiThread(() =>
@@ -110,8 +99,6 @@ namespace Android.App
             var next = Host.Top;
             if (wasTop && next != null)
             {
-                if (Caller == next && RequestCode >= 0)
-                    next.DeliverResult(RequestCode, resultCode, resultData);
                 if (!next.started)
                     next.OnRestart();
                 next.PerformCreate();

@@ -22,7 +22,6 @@ namespace Android.App
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
 
         public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-        public string GetString(int resId) => Resources.GetString(resId);
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 
         public virtual void OnAttach(Context context) { }

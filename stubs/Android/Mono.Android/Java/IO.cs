@@ -14,7 +14,6 @@ namespace Java.IO
         public string Name => System.IO.Path.GetFileName(Path.TrimEnd('/'));
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string CanonicalPath => AbsolutePath;
-        public bool IsDirectory => Directory.Exists(Path);
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
         public long Length() => System.IO.File.Exists(Path) ? new FileInfo(Path).Length : 0;
         public override string ToString() => Path;

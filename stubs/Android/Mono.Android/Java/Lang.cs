@@ -67,11 +67,7 @@ namespace Java.Lang
         public RuntimeException(string message) : base(message) { }
     }
 
-    public partial class NullPointerException : RuntimeException
-    {
-        public NullPointerException() { }
-        public NullPointerException(string message) : base(message) { }
-    }
+    public partial class NullPointerException : RuntimeException { }
 
     public partial class IllegalArgumentException : RuntimeException
     {
@@ -81,19 +77,13 @@ namespace Java.Lang
 
     public partial class IllegalStateException : RuntimeException
     {
-        public IllegalStateException() { }
         public IllegalStateException(string message) : base(message) { }
     }
 
-    public partial class InterruptedException : Exception
-    {
-        public InterruptedException() { }
-        public InterruptedException(string message) : base(message) { }
-    }
+    public partial class InterruptedException : Exception { }
 
     public partial class OutOfMemoryError : Throwable
     {
         public OutOfMemoryError() { }
-        public OutOfMemoryError(string message) : base(message) { }
     }
 }

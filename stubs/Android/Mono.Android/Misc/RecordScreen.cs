@@ -182,7 +182,6 @@ namespace Android.Widget
             public ChildClickEventArgs(int groupPosition, int childPosition) { GroupPosition = groupPosition; ChildPosition = childPosition; }
             public int GroupPosition { get; }
             public int ChildPosition { get; }
-            public bool Handled { get; set; }
         }
 
         public ExpandableListView(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
@@ -258,7 +257,7 @@ namespace Android.App
 
 namespace Android.Views
 {
-    public enum MeasureSpecMode { Unspecified = 0, Exactly = 1073741824, AtMost = -2147483648 }
+    public enum MeasureSpecMode { Exactly = 1073741824 }
     [Flags] public enum GravityFlags { Right = 5, Bottom = 80 }
     public enum Keycode { Back = 4 }
 

@@ -88,10 +88,7 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         JellyBeanMr1 = 17,
-        Lollipop = 21,
         M = 23,
-        N = 24,
-        O = 26,
         OMr1 = 27
     }
 

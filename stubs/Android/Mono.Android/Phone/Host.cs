@@ -136,8 +136,6 @@ namespace Android.Phone
             }
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
-            activity.Caller = caller;
-            activity.RequestCode = requestCode;
             var previous = Top;
             previous?.PerformPause();
             Activities.Add(activity);

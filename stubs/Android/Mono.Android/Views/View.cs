@@ -99,9 +99,6 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs) { }
-        protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
@@ -141,7 +138,6 @@ namespace Android.Views
         public ViewPropertyAnimator ScaleY(float value) { view.ScaleY = value; return this; }
         public ViewPropertyAnimator SetDuration(long duration) => this;
         public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable runnable) { Host.Post(runnable.Run); return this; }
-        public void Start() { }
     }
 
     public partial class ViewTreeObserver : Java.Lang.Object

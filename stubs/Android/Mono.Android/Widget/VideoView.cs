@@ -17,7 +17,6 @@ namespace Android.Widget
         DateTime startedAt;
         CancellationTokenSource playing;
 
-        public VideoView(Context context) : base(context) { }
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler Completion;

@@ -18,7 +18,6 @@ namespace Android.Widget
 
     public partial class Button : TextView
     {
-        public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -33,7 +32,6 @@ namespace Android.Widget
 
     public partial class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -45,7 +43,6 @@ namespace Android.Widget
 
     public partial class LinearLayout : ViewGroup
     {
-        public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -62,7 +59,6 @@ namespace Android.Widget
 
     public partial class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public Drawable IndeterminateDrawable { get; set; } = new Drawable();
     }
@@ -77,7 +73,6 @@ namespace Android.Widget
     {
         string text;
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => MakeText(context, Host.Value(resId), duration);
         public void Show() { lock (Host.Toasts) Host.Toasts.Add(text); }
     }
 }
