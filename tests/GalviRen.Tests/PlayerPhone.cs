@@ -60,6 +60,14 @@ namespace GalviRen.Tests
             return screen;
         }
 
+        public static void WaitForFile(Phone phone, string path)
+        {
+            for (int i = 0; i < 50 && !File.Exists(path); i++)
+            {
+                phone.Command("wait 0.1");
+            }
+        }
+
         static string Ffmpeg(string output, params string[] input)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(output));

@@ -49,15 +49,12 @@ namespace GalviRen.Tests
                 phone.Command("tap " + login);
                 phone.Command("result OK Ana");
                 Assert.Contains("\"Partager ce freestyle avec la communauté ?\" [Oui] [Non]", PlayerPhone.WaitFor(phone, "dialog"));
-                phone.Command("wait 0.5");
+                PlayerPhone.WaitForFile(phone, Path.Combine(phone.DataFolder, "firebase", "user"));
                 phone.Command("button Oui");
 
                 var storage = Path.Combine(phone.DataFolder, "firebase", "storage", "sample-project.example");
                 var video = Path.Combine(storage, "videos", "Ana-freestyle-0.mp4");
-                for (int i = 0; i < 50 && !File.Exists(video + ".metadata.json"); i++)
-                {
-                    phone.Command("wait 0.1");
-                }
+                PlayerPhone.WaitForFile(phone, video + ".metadata.json");
                 Assert.True(File.Exists(Path.Combine(storage, "thumbnails", "Ana-thumb-freestyle-0.png")));
                 Assert.Equal(File.ReadAllBytes(Path.Combine(phone.DataFolder, "files", "Videos", "freestyle-0.mp4")), File.ReadAllBytes(video));
                 var metadata = JsonDocument.Parse(File.ReadAllText(video + ".metadata.json")).RootElement.GetProperty("CustomMetadata");
@@ -94,10 +91,10 @@ namespace GalviRen.Tests
                 phone.Command("tap logingoogle");
                 phone.Command("result OK Ana");
                 PlayerPhone.WaitFor(phone, "dialog");
-                phone.Command("wait 0.5");
+                PlayerPhone.WaitForFile(phone, Path.Combine(phone.DataFolder, "firebase", "user"));
                 phone.Command("button Oui");
-                PlayerPhone.WaitFor(phone, "gm5share");
                 var videos = Path.Combine(phone.DataFolder, "firebase", "storage", "sample-project.example", "videos");
+                PlayerPhone.WaitForFile(phone, Path.Combine(videos, "Ana-freestyle-0.mp4.metadata.json"));
                 Assert.Equal(new[] { "Ana-freestyle-0.mp4" }, Directory.GetFiles(videos, "*.mp4").Select(Path.GetFileName));
             }
         }
