@@ -17,7 +17,7 @@ namespace GalviRen.Tests
                 Assert.Matches("row 0:[\\s\\S]*?\"beat 1\"\\s*recordingWords TextView: \"Avec mots\"\\s*row 1:[\\s\\S]*?\"beat 0\"\\s*recordingWords TextView: \"Sans mots\"", screen);
 
                 phone.Command("item android:id/list 1");
-                Assert.Contains("playvideo VideoView: freestyle-0.mp4 paused 200/1000 ms", PlayerPhone.WaitFor(phone, "PlayActivity"));
+                Assert.Contains("playvideo VideoView: freestyle-0.mp4 paused 200/1000 ms", PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle"));
             }
         }
 
@@ -27,7 +27,7 @@ namespace GalviRen.Tests
             using (var phone = PlayerPhone.Start(0))
             {
                 phone.Command("item android:id/list 0");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
 
                 phone.Command("tap play");
                 var playing = phone.Command("screen");
@@ -53,7 +53,7 @@ namespace GalviRen.Tests
             {
                 var files = Path.Combine(phone.DataFolder, "files");
                 phone.Command("item android:id/list 0");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
 
                 phone.Command("tap delete");
                 Assert.Contains("dialog: \"Supprimer\" \"Supprimer cet enregistrement ?\" [Oui] [Non]", phone.Command("screen"));
@@ -78,7 +78,7 @@ namespace GalviRen.Tests
             {
                 var movies = Directory.CreateDirectory(Path.Combine(phone.DataFolder, "sdcard", "Movies")).FullName;
                 phone.Command("item android:id/list 0");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
 
                 phone.Command("tap photos");
                 Assert.Contains("activity request: android.intent.action.OPEN_DOCUMENT_TREE", phone.Command("screen"));

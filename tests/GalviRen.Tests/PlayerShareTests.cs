@@ -14,7 +14,7 @@ namespace GalviRen.Tests
             using (var phone = PlayerPhone.Start(0))
             {
                 phone.Command("item android:id/list 0");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
 
                 phone.Command("tap facebook");
                 Assert.Contains("activity request: com.facebook.share.FEED", phone.Command("screen"));
@@ -37,7 +37,7 @@ namespace GalviRen.Tests
             using (var phone = PlayerPhone.Start(words))
             {
                 phone.Command("item android:id/list 0");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
 
                 phone.Command("tap gm5share");
                 Assert.Contains("popup:", phone.Command("screen"));
@@ -79,13 +79,13 @@ namespace GalviRen.Tests
             using (var phone = PlayerPhone.Start(0, 0))
             {
                 phone.Command("item android:id/list 0");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
                 phone.Command("tap gm5share");
                 phone.Command("back");
                 phone.Command("back");
                 PlayerPhone.WaitFor(phone, "MainActivity");
                 phone.Command("item android:id/list 1");
-                PlayerPhone.WaitFor(phone, "PlayActivity");
+                PlayerPhone.WaitFor(phone, "playvideo VideoView: freestyle");
 
                 phone.Command("tap gm5share");
                 phone.Command("tap logingoogle");
