@@ -19,11 +19,6 @@ namespace GalviRen.Tests
             var files = Path.Combine(data, "files");
             Environment.SetEnvironmentVariable("GALVIREN_PHONE_DATA", data);
             Directory.CreateDirectory(Path.Combine(files, "Databases"));
-            using (var connection = new SQLite.SQLiteConnection(Path.Combine(files, "Databases", "recordings")))
-            {
-                connection.CreateTable<RecordingItem>();
-                connection.CreateTable<RecordingWordItem>();
-            }
             var database = new RecordingsDatabase(Path.Combine(files, "Databases", "recordings"));
             for (int i = 0; i < wordCounts.Length; i++)
             {

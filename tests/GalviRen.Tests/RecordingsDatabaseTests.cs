@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using GalviRen.Entities;
 using GalviRen.RecordingDb;
 using GalviRen.RecordingDb.Model;
-using SQLite;
 using Xunit;
 
 namespace GalviRen.Tests
@@ -14,14 +13,7 @@ namespace GalviRen.Tests
     {
         internal static RecordingsDatabase NewDatabase()
         {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
-            // The constructor creates the tables without waiting; they are made here first.
-            using (var c = new SQLiteConnection(path))
-            {
-                c.CreateTable<RecordingItem>();
-                c.CreateTable<RecordingWordItem>();
-            }
-            return new RecordingsDatabase(path);
+            return new RecordingsDatabase(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3"));
         }
 
         internal static async Task<List<WordItem>> Orphans(RecordingsDatabase db, int count)
@@ -33,6 +25,12 @@ namespace GalviRen.Tests
                 list = await db.GetOrphanRecordingWordItemsAsync();
             }
             return list;
+        }
+
+        [Fact]
+        public async Task AFreshDatabaseAnswersRightAfterItIsMade()
+        {
+            Assert.Empty(await NewDatabase().GetOrphanRecordingWordItemsAsync());
         }
 
         [Fact]

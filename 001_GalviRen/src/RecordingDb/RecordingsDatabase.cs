@@ -15,18 +15,18 @@ namespace GalviRen.RecordingDb
 		public RecordingsDatabase (string dbPath)
 		{
 			database = new SQLiteAsyncConnection(dbPath, true);
-			// The constructor cannot await this, so a query issued right after construction may
-			// run before the tables exist.
+			// The tables exist before the constructor returns, so a query issued right after
+			// construction finds them.
 			CreateDatabase();
 		}
 
 		/// <summary>
-		/// async void: failures here surface on the synchronization context, not to the caller.
+		/// Waits for both tables; a failure is thrown to the caller of the constructor.
 		/// </summary>
-		async void CreateDatabase()
+		void CreateDatabase()
 		{
-			await database.CreateTableAsync<RecordingItem> ();
-			await database.CreateTableAsync<RecordingWordItem> ();
+			database.CreateTableAsync<RecordingItem> ().Wait();
+			database.CreateTableAsync<RecordingWordItem> ().Wait();
 		}
 
 		public async Task<List<RecordingItem>> GetRecordingItemsAsync()
@@ -151,8 +151,10 @@ namespace GalviRen.RecordingDb
 
 		public async Task<int> DeleteRecordWordAsync(int itemId)
 		{
-			// If no row matches, word is null and is passed to DeleteAsync as is.
 			var word = await database.Table<RecordingWordItem>().Where(i => i.ID == itemId).FirstOrDefaultAsync();
+			if (word == null) {
+				return 0;
+			}
 
 			return await database.DeleteAsync (word);
 		}

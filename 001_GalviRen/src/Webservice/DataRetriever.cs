@@ -22,6 +22,8 @@ namespace GalviRen.Webservice
         private const string fbItemAdd = "/api/fbitems/add";
         private const string fbItemsList = "/api/fbitems/list";
 
+        private static HttpClient client = new HttpClient();
+
         public static string MediaDownload
         {
             get
@@ -75,13 +77,12 @@ namespace GalviRen.Webservice
 
 
         /// <summary>
-        /// A new HttpClient is created per call and not disposed.
+        /// Every call goes through the one shared HttpClient.
         /// </summary>
         public async Task<List<Media>> DownloadData(int id = 3)
         {
             var uri = DataRetriever.UriForMediaList(id);
 
-            var client = new HttpClient();
 			try
 			{
 				var json = await client.GetStringAsync(uri);
@@ -100,7 +101,6 @@ namespace GalviRen.Webservice
         {
             var uri = DataRetriever.UriForMp3List(id);
 
-            var client = new HttpClient();
 			try
 			{
 				var json = await client.GetStringAsync(uri);
@@ -119,7 +119,6 @@ namespace GalviRen.Webservice
         {
             var uri = DataRetriever.UriForWordsList(id);
 
-            var client = new HttpClient();
 			try
 			{
 				var json = await client.GetStringAsync(uri);
@@ -136,7 +135,6 @@ namespace GalviRen.Webservice
         {
             var uri = DataRetriever.UriForFBItemsList();
 
-            var client = new HttpClient();
             try
             {
                 var json = await client.GetStringAsync(uri);
@@ -153,7 +151,6 @@ namespace GalviRen.Webservice
         {
             var uri = DataRetriever.UriForFBItemAdd();
 
-            var client = new HttpClient();
             try
             {
                 // Hour H has no leading zero, so 9 AM comes out as T9:00:00.000; the service must
@@ -162,20 +159,21 @@ namespace GalviRen.Webservice
                 var postdata = JsonConvert.SerializeObject(item, json);
                 var content = new StringContent(postdata, Encoding.UTF8, "application/json");
 
-                var response = await client.PostAsync(uri, content);
-
-                // The body is parsed whatever the HTTP status is; an unparsable body or a null
-                // Message throws and ends in false.
-                var result = JsonConvert.DeserializeObject<FirebaseAddResult>(await response.Content.ReadAsStringAsync());
-
-                // Only the exact text OK! counts as success; comparison is case sensitive.
-                if (result.Message.Equals("OK!"))
+                using (var response = await client.PostAsync(uri, content))
                 {
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    // The body is parsed whatever the HTTP status is; an unparsable body or a null
+                    // Message throws and ends in false.
+                    var result = JsonConvert.DeserializeObject<FirebaseAddResult>(await response.Content.ReadAsStringAsync());
+
+                    // Only the exact text OK! counts as success; comparison is case sensitive.
+                    if (result.Message.Equals("OK!"))
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             catch (Exception)   //   Exception when I swipe so much fast
