@@ -67,7 +67,7 @@ namespace GalviRen.Droid
 
         LinearLayout buttons;
 
-        static PopupWindow authPopupWindow = null;
+        PopupWindow authPopupWindow = null;
         static readonly string[] PERMISSIONS = new string[] { "public_profile" };
 
         private FirebaseAuth mAuth = null;
@@ -273,9 +273,14 @@ namespace GalviRen.Droid
         void FacebookClick(object sender, System.EventArgs e)
         {
             logger.Log(TAG, "Facebook clicked");
+
+            if (recording == null)
+            {
+                return;
+            }
+
             buttons.Hide();
 
-            // Assumes recording is loaded; unlike DeleteClick there is no null check.
             var videoFile = new File(recording.RecordingFilePath);
 
             var video = new ShareVideo.Builder()
@@ -381,6 +386,11 @@ namespace GalviRen.Droid
         void ExportClick(object sender, System.EventArgs e)
         {
             logger.Log(TAG, "Export clicked");
+
+            if (recording == null)
+            {
+                return;
+            }
 
             var intent = new Intent("android.intent.action.OPEN_DOCUMENT_TREE");
             intent.PutExtra("android.content.extra.SHOW_ADVANCED", true);
@@ -500,12 +510,17 @@ namespace GalviRen.Droid
         {
             logger.Log(TAG, "GM5 Share clicked");
 
+            if (recording == null)
+            {
+                return;
+            }
+
             if (!IsSignedInAlready())
             {
                 var popupview = LayoutInflater.Inflate(Resource.Layout.popup_login, null);
 
-                // The popup is static and created once; later taps reuse the first window, so its
-                // own buttons are wired to this activity each time.
+                // The popup is created once per screen; later taps reuse its window, so its own
+                // buttons are wired each time.
                 if (authPopupWindow == null)
                 {
                     authPopupWindow = new PopupWindow(popupview, ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent, true);
@@ -513,7 +528,7 @@ namespace GalviRen.Droid
                     authPopupWindow.Focusable = true;
                 }
 
-                authPopupWindow.ShowAtLocation(popupview, GravityFlags.Bottom, 0, 0);
+                authPopupWindow.ShowAtLocation(Window.DecorView, GravityFlags.Bottom, 0, 0);
 
                 Button btgoogle = authPopupWindow.ContentView.FindViewById<Button>(Resource.Id.logingoogle);
                 btgoogle.SetOnClickListener(this);
@@ -557,9 +572,9 @@ namespace GalviRen.Droid
         }
 
         /// <summary>
-        /// True when Firebase already has a user, a cached Google sign-in resolves immediately, or
-        /// a Facebook token with public_profile exists; a pending Google result counts as not
-        /// signed in.
+        /// True when Firebase already has a user, a cached Google sign-in succeeds immediately, or
+        /// a Facebook token with public_profile exists; the last two also sign in to Firebase. A
+        /// pending Google result counts as not signed in.
         /// </summary>
         private bool IsSignedInAlready()
         {
@@ -577,15 +592,26 @@ namespace GalviRen.Droid
                         // There's an immediate result available.
                         logger.Log(TAG, $"IsSignedInAlready: Got cached sign-in (Google)");
                         var result = pendingResult.Get() as GoogleSignInResult;
-                        HandleSignInResult(result);
-                        return true;
+                        // Only the Firebase sign-in starts here; the click handler uploads.
+                        if (result.IsSuccess)
+                        {
+                            mAuth.SignInWithCredential(GoogleAuthProvider.GetCredential(result.SignInAccount.IdToken, null))
+                                 .AddOnCompleteListener(this);
+                        }
+                        return result.IsSuccess;
                     }
                     return false;
                 }
                 else if (authMethod == "Facebook")
                 {
                     var facebookAuth = AccessToken.CurrentAccessToken;
-                    return facebookAuth != null && facebookAuth.Permissions.Contains("public_profile");
+                    if (facebookAuth != null && facebookAuth.Permissions.Contains("public_profile"))
+                    {
+                        mAuth.SignInWithCredential(FacebookAuthProvider.GetCredential(facebookAuth.Token))
+                             .AddOnCompleteListener(this);
+                        return true;
+                    }
+                    return false;
                 }
 
                 return false;

@@ -285,8 +285,8 @@ namespace GalviRen.Droid
         }
 
         /// <summary>
-        /// Each resume discards any existing player and resets isPlayerPrepared. The next Play then
-        /// starts the track again from the beginning.
+        /// Each resume discards any existing player and resets isPlayerPrepared and isPlaying. The
+        /// next Play then starts the track again from the beginning.
         /// </summary>
         public override void OnResume()
         {
@@ -296,6 +296,8 @@ namespace GalviRen.Droid
             mCameraView.OnResume();
             AquireWifiLock();
             isPlayerPrepared = false;
+            isPlaying = false;
+            play.SetImageResource(Resource.Drawable.ic_play_arrow_black_24dp);
             if (player != null)
             {
                 player.Release();
@@ -644,10 +646,9 @@ namespace GalviRen.Droid
                 try
                 {
                     mMuxer = new MediaMuxerWrapper(GetVideoFile(Activity).ToString());
-                    // Setting up the encoder and muxer runs on a worker Task. Exceptions thrown
-                    // inside it are not caught by the surrounding try. That try covers only the
-                    // muxer constructor and starting the Task.
-                    new Task(() =>
+                    // Setting up the encoder and muxer runs on a worker Task. It is awaited, so its
+                    // exceptions reach the catch below, and clicks wait until it has ended.
+                    await Task.Run(() =>
                     {
                         new MediaVideoEncoder(mMuxer, this, mCameraView.GetVideoWidth(), mCameraView.GetVideoHeight(), mCameraView.GetRotation(), currentLensFacing);
                         int newRotation;
@@ -670,7 +671,7 @@ namespace GalviRen.Droid
                         audioEncoder.OnStartEventHandler += AudioEncoder_OnStartEventHandler;
                         mMuxer.Prepare();
                         mMuxer.StartRecording();
-                    }).Start();
+                    });
                 }
                 catch (Exception e)
                 {
@@ -1056,21 +1057,29 @@ namespace GalviRen.Droid
                     var srtFile = MakeSrtFileForComposition(playerWasPlaying);
                     using (var freestyleVideoOutput = MakeComposition(inputFile, srtFile))
                     {
-                        // The timestamp in the name keeps each kept take separate in the Videos
-                        // folder.
-                        var freestyleFile = $"freestyle-{DateTime.Now.ToString("yyyyMMdd-HHmmss")}.mp4";
-                        using (var exportFile = new File(FileHelper.ToFileInLibraryFolder(freestyleFile, Activity.BaseContext, "Videos")))
+                        // A failed composition leaves no output: nothing is saved and the user is told.
+                        if (!freestyleVideoOutput.Exists())
                         {
-                            var thumbFilename = FileHelper.ToFileInLibraryFolder("thumb-" + exportFile.Name.Replace(".mp4", ".png"), Activity.BaseContext, "Images");
-                            // The thumbnail is taken before the rename, because the video is still
-                            // at its original path at that point.
-                            var thumb = ThumbnailUtils.CreateVideoThumbnail(freestyleVideoOutput.CanonicalPath, ThumbnailKind.MiniKind);
-                            ImageHelper.SaveBitmapToFile(thumbFilename, thumb, Bitmap.CompressFormat.Png, 80);
+                            Activity.RunOnUiThread(new Action(() => { Toast.MakeText(Activity, "La composition de la vidéo a échoué.", ToastLength.Long).Show(); }));
+                        }
+                        else
+                        {
+                            // The timestamp in the name keeps each kept take separate in the Videos
+                            // folder.
+                            var freestyleFile = $"freestyle-{DateTime.Now.ToString("yyyyMMdd-HHmmss")}.mp4";
+                            using (var exportFile = new File(FileHelper.ToFileInLibraryFolder(freestyleFile, Activity.BaseContext, "Videos")))
+                            {
+                                var thumbFilename = FileHelper.ToFileInLibraryFolder("thumb-" + exportFile.Name.Replace(".mp4", ".png"), Activity.BaseContext, "Images");
+                                // The thumbnail is taken before the rename, because the video is still
+                                // at its original path at that point.
+                                var thumb = ThumbnailUtils.CreateVideoThumbnail(freestyleVideoOutput.CanonicalPath, ThumbnailKind.MiniKind);
+                                ImageHelper.SaveBitmapToFile(thumbFilename, thumb, Bitmap.CompressFormat.Png, 80);
 
-                            // The video is moved only after the thumbnail is saved. The database
-                            // then stores the final path.
-                            freestyleVideoOutput.RenameTo(exportFile);
-                            await SaveRecordingToDatabase(thumbFilename, exportFile, keepWords);
+                                // The video is moved only after the thumbnail is saved. The database
+                                // then stores the final path.
+                                freestyleVideoOutput.RenameTo(exportFile);
+                                await SaveRecordingToDatabase(thumbFilename, exportFile, keepWords);
+                            }
                         }
                     }
                 }
@@ -1229,9 +1238,12 @@ namespace GalviRen.Droid
             command.Add(outputFile.CanonicalPath);
             ffmpeg.Execute(command.ToArray(), callback);
 
-            // The source video is deleted even if FFmpeg failed, in which case the output file may
-            // not exist.
-            Cleanup(inputFile);
+            // The source video is deleted only once FFmpeg has written the output; a failed
+            // composition keeps it.
+            if (outputFile.Exists())
+            {
+                Cleanup(inputFile);
+            }
             return outputFile;
         }
 

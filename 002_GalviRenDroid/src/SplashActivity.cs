@@ -43,12 +43,17 @@ namespace GalviRen.Droid
                 Manifest.Permission.MediaContentControl
         };
         Global g = Global.Instance();
+        Task tasc;
         protected override void OnResume()
         {
             base.OnResume();
-            // Startup runs off the UI thread so the connection check and download do not block the
-            // splash screen.
-            var tasc = new Task(()=> {
+            // Startup runs once, off the UI thread so the connection check and download do not
+            // block the splash screen; a later resume lets the running one end.
+            if (tasc != null)
+            {
+                return;
+            }
+            tasc = new Task(()=> {
                 Startup();
             });
             tasc.Start();

@@ -46,11 +46,11 @@ namespace GalviRen.Droid
 
             try
             {
-                // The saved-state bundle is read here, not Arguments; when it is null the category
-                // stays at the field value, MostRecent unless the constructor set it.
-                if (bundle != null)
+                // Arguments hold the category, also for a fragment recreated through the empty
+                // constructor; without them the category stays at the field value, MostRecent.
+                if (Arguments != null)
                 {
-                    category = (VideoCategories)bundle.GetInt("category");
+                    category = (VideoCategories)Arguments.GetInt("category");
                 }
             }catch(Exception e)
             {
@@ -126,14 +126,20 @@ namespace GalviRen.Droid
         private async void RefreshLayout_Refresh(object sender, EventArgs e)
         {
             // A null result means the download failed; the spinner is stopped and the old list
-            // stays on screen.
-            medias = await dataRetriever.DownloadData((int)category);
-            if (medias == null)
+            // stays on screen, with the medias it was built from. A fragment left meanwhile does
+            // nothing more.
+            var downloaded = await dataRetriever.DownloadData((int)category);
+            if (Activity == null)
+            {
+                return;
+            }
+            if (downloaded == null)
             {
                 refreshLayout.Refreshing = false;
                 Toast.MakeText(Activity, Resources.GetString(Resource.String.data_loaded_failed), ToastLength.Long).Show();
                 return;
             }
+            medias = downloaded;
                 
             // Raises DataLoaded, which builds the adapter in DataRetriever_DataLoaded.
             dataRetriever.OnDataLoaded();
@@ -155,17 +161,17 @@ namespace GalviRen.Droid
         }
         public override void OnDestroy()
         {
-            // Handlers are detached only when a view was created, since they were attached in
-            // OnViewCreated.
+            // The list's handler is detached only while its view is there; the others are on
+            // objects the fragment still holds.
             if (View != null)
             {
                 if (ListView != null)
                     ListView.ItemClick -= ListView_ItemClick;
-                if(dataRetriever != null)
-                    dataRetriever.DataLoaded -= DataRetriever_DataLoaded;
-                if(refreshLayout != null)
-                    refreshLayout.Refresh -= RefreshLayout_Refresh;
             }
+            if(dataRetriever != null)
+                dataRetriever.DataLoaded -= DataRetriever_DataLoaded;
+            if(refreshLayout != null)
+                refreshLayout.Refresh -= RefreshLayout_Refresh;
 
             base.OnDestroy();
         }

@@ -1,5 +1,8 @@
 using System.IO;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.Phone;
+using GalviRen.Droid;
 using GalviRen.RecordingDb;
 using Xunit;
 
@@ -68,6 +71,23 @@ namespace GalviRen.Tests
                 Assert.False(File.Exists(Path.Combine(files, "Images", "thumb-freestyle-0.png")));
                 Assert.Empty(await database.GetRecordingItemsAsync());
                 Assert.Empty(await database.GetRecordingWordItemsAsync(1));
+            }
+        }
+
+        [Fact]
+        public void APlayerOpenedWithoutARecordingIgnoresItsShareAndExportButtons()
+        {
+            using (var phone = PlayerPhone.Start(0))
+            {
+                Host.Post(() => Host.Top.StartActivity(new Intent(Host.Top, typeof(PlayActivity))));
+                PlayerPhone.WaitFor(phone, "PlayActivity");
+                foreach (var button in new[] { "facebook", "photos", "gm5share" })
+                {
+                    Assert.Equal("ok", phone.Command("tap " + button));
+                }
+                var screen = phone.Command("screen");
+                Assert.DoesNotContain("activity request", screen);
+                Assert.DoesNotContain("popup:", screen);
             }
         }
 

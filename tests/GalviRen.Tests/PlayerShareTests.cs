@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace GalviRen.Tests
@@ -66,15 +67,16 @@ namespace GalviRen.Tests
                 PlayerPhone.WaitFor(phone, "gm5share");
                 Assert.DoesNotContain("dialog", phone.Command("screen"));
 
+                File.Delete(Path.Combine(phone.DataFolder, "firebase", "user"));
                 phone.Command("tap gm5share");
                 var again = phone.Command("screen");
                 Assert.DoesNotContain("popup:", again);
-                Assert.Contains("Partager ce freestyle avec la communauté ?", again);
+                Assert.Single(Regex.Matches(again, "Partager ce freestyle avec la communauté \\?"));
             }
         }
 
         [Fact]
-        public void TheReusedLoginPopupSharesTheRecordingOfTheCurrentPlayer()
+        public void ASecondPlayerSharesItsOwnRecordingThroughItsLoginPopup()
         {
             using (var phone = PlayerPhone.Start(0, 0))
             {

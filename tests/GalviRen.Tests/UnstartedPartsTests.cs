@@ -6,6 +6,7 @@ using System.Threading;
 using GalviRen.Device;
 using GalviRen.Droid.Helpers;
 using GalviRen.Droid.Helpers.Firebase;
+using GalviRen.Droid.Helpers.grafika;
 using Xunit;
 
 namespace GalviRen.Tests
@@ -64,6 +65,32 @@ namespace GalviRen.Tests
             var samples = Enumerable.Range(0, (bytes.Length - 44) / 2).Select(i => BitConverter.ToInt16(bytes, 44 + i * 2)).ToList();
             Assert.Equal(short.MaxValue, samples.Max());
             Assert.Equal(short.MinValue, samples.Min());
+        }
+
+        [Fact]
+        public void AFullDiskOrALostRawFileEndsTheRecordingWithoutACrash()
+        {
+            var full = RxAudioRecord.Builder.Instance("/dev/full").Build();
+            var error = new ManualResetEventSlim();
+            full.OnErrorEventHandler += (s, e) => error.Set();
+            full.Start(1f);
+            Assert.True(error.Wait(5000));
+            full.Stop();
+
+            var wav = Path.Combine(phone.DataFolder, "lost.wav");
+            var recorder = RxAudioRecord.Builder.Instance(wav).Build();
+            recorder.Start(1f);
+            File.Delete(Path.ChangeExtension(wav, ".raw"));
+            recorder.Stop();
+            Assert.False(File.Exists(wav));
+        }
+
+        [Fact]
+        public void AMessageToAnInvalidatedCameraHandlerIsDropped()
+        {
+            var handler = new CameraHandler(null);
+            handler.InvalidateHandler();
+            handler.HandleMessage(handler.ObtainMessage(CameraHandler.MSG_RECORDING_STARTED, 0L));
         }
 
         [Fact]

@@ -146,9 +146,10 @@ namespace GalviRen.Droid.Helpers
         {
             gain = pGain;
             // The raw file is created (or truncated) before the state check, so CompleteRecording
-            // in the else branch has a stream to close.
+            // in the else branch has a stream to close. The recorder is null when the constructor
+            // found no buffer size.
             mDataOutputStream = new DataOutputStream(new BufferedStream(new System.IO.FileStream(mRawFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite), bufferSize));
-            if (audioRecorder.State == State.Initialized)
+            if (audioRecorder != null && audioRecorder.State == State.Initialized)
             {
                 int actualSampleRate = audioRecorder.SampleRate;
                 logger.Log(TAG, $"Actual sample rate: {actualSampleRate}Hz - Gain set to {gain}");
@@ -169,7 +170,8 @@ namespace GalviRen.Droid.Helpers
         public void Stop()
         {
             // Clearing the flag first lets Run leave its loop after the current read. The raw
-            // stream is closed and converted on the recording thread, not here.
+            // stream is closed and converted on the recording thread, not here; the recorder is
+            // released only once that thread has ended, so no read is still running on it.
             isRecording = false;
             if (audioRecorder != null)
             {
@@ -177,6 +179,7 @@ namespace GalviRen.Droid.Helpers
                 {
                     audioRecorder.Stop();
                 }
+                thread?.Join();
                 if (audioRecorder.State == State.Initialized)
                 {
                     audioRecorder.Release();
@@ -221,7 +224,7 @@ namespace GalviRen.Droid.Helpers
                 // BitsPerSecond carries bits per sample, which is always 16 here.
                 OnEnd(new RxAudioRecordEventArgs { TimeStamp = epoch.AddMilliseconds(JavaSystem.CurrentTimeMillis()), SampleRate = audioRecorder.SampleRate, Channels = audioRecorder.ChannelCount, BitsPerSecond = 16 });
             }
-            catch (InterruptedException ex)
+            catch (Exception ex) when (ex is InterruptedException || ex is System.IO.IOException)
             {
                 CompleteRecording();
                 OnError(new RxAudioRecordEventArgs { TimeStamp = epoch.AddMilliseconds(JavaSystem.CurrentTimeMillis()), Message = ex.Message });
@@ -277,7 +280,7 @@ namespace GalviRen.Droid.Helpers
                     fileStream.Close();
                 }
             }
-            catch (Java.IO.IOException ex)
+            catch (System.IO.IOException ex)
             {
                 logger.LogError(TAG, "Error converting...",new System.Exception(ex.Message));
             }

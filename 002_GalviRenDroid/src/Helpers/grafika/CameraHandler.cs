@@ -45,8 +45,10 @@ namespace GalviRen.Droid.Helpers.grafika
             int what = inputMessage.What;
             logger.Log(TAG, "CameraHandler [" + this + "]: what=" + what);
 
-            // Once the fragment has been collected, messages are dropped with only a log line.
-            mWeakActivity.TryGetTarget(out RecordFragment activity);
+            // Once the fragment has been collected or the handler invalidated, messages are
+            // dropped with only a log line.
+            RecordFragment activity = null;
+            mWeakActivity?.TryGetTarget(out activity);
             if (activity == null)
             {
                 logger.Log(TAG, "CameraHandler.handleMessage: activity is null");

@@ -229,9 +229,11 @@ namespace Java.Lang
     public partial class Thread
     {
         readonly IRunnable runnable;
+        System.Threading.Thread thread;
         public Thread() { }
         public Thread(IRunnable runnable) { this.runnable = runnable; }
-        public void Start() => new System.Threading.Thread(runnable.Run) { IsBackground = true }.Start();
+        public void Start() { thread = new System.Threading.Thread(runnable.Run) { IsBackground = true }; thread.Start(); }
+        public void Join() => thread?.Join();
     }
 
     public static partial class JavaSystem

@@ -1,4 +1,5 @@
-// Stand-in for Android.Widget.PopupWindow: its content view is listed in the phone's popups while shown.
+// Stand-in for Android.Widget.PopupWindow: its content view is listed in the phone's popups while shown; a parent outside every activity's window has no window token.
+using System.Linq;
 using Android.Phone;
 using Android.Views;
 
@@ -17,7 +18,23 @@ namespace Android.Widget
         public bool Focusable { get; set; }
         public bool IsShowing => Host.Popups.Contains(ContentView);
 
-        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) { if (!IsShowing) Host.Popups.Add(ContentView); }
+        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y)
+        {
+            var root = parent;
+            while (root.Parent is View up) root = up;
+            if (!Host.Activities.Any(a => a.Window.DecorView == root))
+                throw new WindowManagerBadTokenException("Unable to add window -- token null is not valid; is your activity running?");
+            if (!IsShowing) Host.Popups.Add(ContentView);
+        }
+
         public void Dismiss() => Host.Popups.Remove(ContentView);
+    }
+}
+
+namespace Android.Views
+{
+    public partial class WindowManagerBadTokenException : Java.Lang.RuntimeException
+    {
+        public WindowManagerBadTokenException(string message) : base(message) { }
     }
 }
