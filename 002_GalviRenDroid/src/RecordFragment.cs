@@ -295,14 +295,7 @@ namespace GalviRen.Droid
             isClosing = false;
             mCameraView.OnResume();
             AquireWifiLock();
-            isPlayerPrepared = false;
-            isPlaying = false;
-            play.SetImageResource(Resource.Drawable.ic_play_arrow_black_24dp);
-            if (player != null)
-            {
-                player.Release();
-                player = null;
-            }
+            ReleasePlayer();
             string short_title = "";
             ((AppCompatActivity)Activity).SupportActionBar.SetWindowTitle(short_title);
 
