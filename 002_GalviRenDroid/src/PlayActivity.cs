@@ -407,6 +407,11 @@ namespace GalviRen.Droid
             {
                 logger.Log(TAG, $"Open Directory result Uri : {data.Data}");
 
+                if (recording == null)
+                {
+                    return;
+                }
+
                 var recordFile = new Java.IO.File(recording.RecordingFilePath);
 
                 var pickedDir = DocumentFile.FromTreeUri(this, data.Data);

@@ -411,6 +411,7 @@ namespace GalviRen.Droid
                     // recording finished
                     isRecording = false;
                     StopAllRecording();
+                    UnlockRotation();
                 }
                 // isClosing is set after the recording stops and before the camera pauses.
                 isClosing = true;
@@ -487,8 +488,9 @@ namespace GalviRen.Droid
             tracks[0].Collapsed = true;
             tracksListView.SetAdapter(adapter);
             adapter.SetSelectedItem(0, 0);
-            // ChildClick is subscribed on every successful load, and OnDestroyView removes only
-            // one subscription. Each refresh adds another handler.
+            // ChildClick is subscribed again on every successful load, so the earlier
+            // subscription is removed first.
+            tracksListView.ChildClick -= TracksListView_ChildClick;
             tracksListView.ChildClick += TracksListView_ChildClick;
         }
 
@@ -1448,6 +1450,7 @@ namespace GalviRen.Droid
             
             var file = new File(GetTrackName());
 
+            ReleasePlayer();
             CreateExoPlayer();
 
             if (file.Exists())
