@@ -43,20 +43,20 @@ namespace GalviRen.Droid
                 Manifest.Permission.MediaContentControl
         };
         Global g = Global.Instance();
-        Task tasc;
+        Task startupTask;
         protected override void OnResume()
         {
             base.OnResume();
             // Startup runs once, off the UI thread so the connection check and download do not
             // block the splash screen; a later resume lets the running one end.
-            if (tasc != null)
+            if (startupTask != null)
             {
                 return;
             }
-            tasc = new Task(()=> {
+            startupTask = new Task(()=> {
                 Startup();
             });
-            tasc.Start();
+            startupTask.Start();
         }
 
 
@@ -78,9 +78,9 @@ namespace GalviRen.Droid
                     dataRetriever = null;
                     StartActivity(new Android.Content.Intent(Application.Context, typeof(MainActivity)));
                 };
-                // Category 3 is what the splash preloads; VideoFragment reuses this list for
-                // MostRecent instead of downloading again.
-                g.SetInitialMediaList(await dataRetriever.DownloadData(3));
+                // The splash preloads MostRecent; VideoFragment reuses this list instead of
+                // downloading again.
+                g.SetInitialMediaList(await dataRetriever.DownloadData((int)VideoCategories.MostRecent));
                 dataRetriever.OnDataLoaded();
 
             }
@@ -91,8 +91,8 @@ namespace GalviRen.Droid
         {
             // Quits 1500 ms after an offline check, leaving the splash on screen briefly before
             // the process exits.
-            Timer KillTimer = new Timer(1500);
-            KillTimer.Elapsed += (s, e) =>
+            Timer killTimer = new Timer(1500);
+            killTimer.Elapsed += (s, e) =>
             {
                 g = null;
                 // Crash collection is turned off before Environment.Exit so the forced exit is not
@@ -101,8 +101,8 @@ namespace GalviRen.Droid
                 FinishAndRemoveTask();
                 System.Environment.Exit(0);
             };
-            KillTimer.Enabled = true;
-            KillTimer.Start();
+            killTimer.Enabled = true;
+            killTimer.Start();
 
         }
 
