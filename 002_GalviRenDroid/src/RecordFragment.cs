@@ -61,7 +61,7 @@ namespace GalviRen.Droid
     /// video with FFmpeg and saves it to the recordings database. It receives tutorial callbacks
     /// from ShowcaseView and encoder lifecycle callbacks from the media encoders.
     /// </summary>
-    public class RecordFragment : global::Android.App.Fragment, IOnShowcaseEventListener, GalviRen.Droid.Helpers.Recording.MediaEncoder.IMediaEncoderListener
+    public class RecordFragment : global::Android.App.Fragment, IOnShowcaseEventListener, MediaEncoder.IMediaEncoderListener
     {
         /// <summary>
         /// Unix epoch used to turn JavaSystem.CurrentTimeMillis into a DateTime. Tap times and the
@@ -90,7 +90,7 @@ namespace GalviRen.Droid
         /// This name has no placeholder either, so each conversion overwrites the previous
         /// converted track.
         /// </summary>
-        private static readonly string convertedMusicCompositionAudioPath = "track.wav";
+        private static readonly string convertedTrackFileName = "track.wav";
         private static string trackCutFileName = "cuttedtrack.wav";
         private static string voiceRawTempFileName = "audiorec.raw";
         private static string voiceTempFileName = "audiorec.wav";
@@ -99,14 +99,14 @@ namespace GalviRen.Droid
         private static string fontsFileName = "fonts.conf";
         private static string subtitleFileName = "subtitle.ass";
 
-        private GalviRen.Helpers.ILogger logger = new GalviRen.Droid.Helpers.Logger();
+        private ILogger logger = new Logger();
 
         private CameraGLView mCameraView;
         private IPlayerEventListener exoPlayerEventListener;
         public SimpleExoPlayer player;
 
-        private GalviRen.Droid.Helpers.Recording.MediaMuxerWrapper mMuxer;
-        private GalviRen.Droid.Helpers.Recording.MediaAudioEncoder audioEncoder;
+        private MediaMuxerWrapper mMuxer;
+        private MediaAudioEncoder audioEncoder;
         private WifiLock wifiLock;
         private global::Android.Support.V7.App.AlertDialog ad;
         private bool showWords;
@@ -140,7 +140,7 @@ namespace GalviRen.Droid
         private ExpandableListView tracksListView;
         private LinearLayout trackListLayout;
         private int recordedOrientation;
-        private int TrackUUID;
+        private int TrackId;
         private string ArtistName;
         private string TrackName;
         private string BeatmakerName;
@@ -294,7 +294,7 @@ namespace GalviRen.Droid
             base.OnResume();
             isClosing = false;
             mCameraView.OnResume();
-            AquireWifiLock();
+            AcquireWifiLock();
             ReleasePlayer();
             string short_title = "";
             ((AppCompatActivity)Activity).SupportActionBar.SetWindowTitle(short_title);
@@ -441,14 +441,14 @@ namespace GalviRen.Droid
         /// </summary>
         private async void RefreshLayout_Refresh(object sender, EventArgs e)
         {
-            var list = await dataRetriever.DownloadMp3(8);
+            var list = await dataRetriever.DownloadMp3((int)TracksCategories.Default);
 
             tracks = list.GroupBy(x => x.AuthorName)
                 .Select(x => x.Key)
-                .Select(uuid => new MediaGroup()
+                .Select(authorName => new MediaGroup()
                 {
-                    mediaGroupName = uuid,
-                    mediaGroupList = list.Where(m => m.AuthorName == uuid).OrderBy(m => m.ProviderMetaData.FileName).ToList()
+                    mediaGroupName = authorName,
+                    mediaGroupList = list.Where(m => m.AuthorName == authorName).OrderBy(m => m.ProviderMetaData.FileName).ToList()
                 })
                 .OrderBy(y => y.mediaGroupName)
                 .ToList();
@@ -484,7 +484,7 @@ namespace GalviRen.Droid
                 tracksListView.SetAdapter((IExpandableListAdapter)null);
             }
 
-            SetTrackUUID(tracks[0].mediaGroupList[0]);
+            SetTrack(tracks[0].mediaGroupList[0]);
             tracks[0].Collapsed = true;
             tracksListView.SetAdapter(adapter);
             adapter.SetSelectedItem(0, 0);
@@ -498,16 +498,16 @@ namespace GalviRen.Droid
         {
             var item = tracks[e.GroupPosition].mediaGroupList[e.ChildPosition];
             ((TracksAdapter)tracksListView.ExpandableListAdapter).SetSelectedItem(e.GroupPosition, e.ChildPosition);
-            SetTrackUUID(item);
+            SetTrack(item);
             // The player holds the old track's source, so it is released. The next Play then
             // builds a player for the newly selected track.
             ReleasePlayer();
             HideTracksTable();
         }
 
-        private void SetTrackUUID(Media m)
+        private void SetTrack(Media m)
         {
-            TrackUUID = m.Id;
+            TrackId = m.Id;
             TrackName = m.ProviderMetaData.FileName;
             BeatmakerName = m.AuthorName;
             ArtistName = m.getArtistNameProper();
@@ -540,8 +540,8 @@ namespace GalviRen.Droid
             builder.SetContentText(content);
             builder.HideOnTouchOutside();
             builder.SetShowcaseEventListener(this);
-            var siteView = builder.Build();
-            siteView.HideButton();
+            var showcaseView = builder.Build();
+            showcaseView.HideButton();
         }
 
         public void OnShowcaseViewDidHide(ShowcaseView p0)
@@ -662,7 +662,7 @@ namespace GalviRen.Droid
                         {
                             mMuxer.SetOrientationHint(newRotation);
                         }
-                        audioEncoder = new GalviRen.Droid.Helpers.Recording.MediaAudioEncoder(mMuxer, this);
+                        audioEncoder = new MediaAudioEncoder(mMuxer, this);
                         audioEncoder.OnStartEventHandler += AudioEncoder_OnStartEventHandler;
                         mMuxer.Prepare();
                         mMuxer.StartRecording();
@@ -708,7 +708,7 @@ namespace GalviRen.Droid
                 bool trackWasPlaying = isPlaying;
                 StopAllRecording();
                 var title = Resources.GetString(Resource.String.dialog_keep_video_title);
-                var Choices = new AsyncDialog(Activity);
+                var choices = new AsyncDialog(Activity);
                 var choiceResult = AsyncDialog.MessageResult.NO;
 
                 if (showWords)
@@ -716,7 +716,7 @@ namespace GalviRen.Droid
                     // The third button appears only in word mode and returns IGNORE.
                     // ComposeRecordedVideo gets keepWords true for it, and the tapped words are
                     // then left out of the database.
-                    choiceResult = await Choices.ShowDialog(title,
+                    choiceResult = await choices.ShowDialog(title,
                         Resources.GetString(Resource.String.dialog_keep_video_buttons_text),
                         false,
                         AsyncDialog.MessageResult.OK, Resources.GetString(Resource.String.I_like_it),
@@ -726,7 +726,7 @@ namespace GalviRen.Droid
                 }
                 else
                 {
-                    choiceResult = await Choices.ShowDialog(title,
+                    choiceResult = await choices.ShowDialog(title,
                     Resources.GetString(Resource.String.dialog_keep_video_buttons_text_no_words),
                     false,
                     AsyncDialog.MessageResult.OK, Resources.GetString(Resource.String.I_like_it),
@@ -754,7 +754,7 @@ namespace GalviRen.Droid
                         break;
                 }
 
-                Choices = null;
+                choices = null;
                 UnlockRotation();
             }
 
@@ -765,7 +765,7 @@ namespace GalviRen.Droid
         /// Runs when the audio encoder starts. It stores how far into the track playback was, which
         /// later decides where the track is trimmed so it lines up with the voice.
         /// </summary>
-        private void AudioEncoder_OnStartEventHandler(object sender, GalviRen.Droid.Helpers.Recording.MediaAudioEncoderEventArgs e)
+        private void AudioEncoder_OnStartEventHandler(object sender, MediaAudioEncoderEventArgs e)
         {
             if (isPlaying)
             {
@@ -999,7 +999,7 @@ namespace GalviRen.Droid
 
                 // This override also applies when width is not greater than height. In that case
                 // centerY becomes height minus 115, measured against the unswapped height.
-                if (IsRecordedInLandcape())
+                if (IsRecordedInLandscape())
                 {
                     centerY = h - 115;
                 }
@@ -1143,7 +1143,6 @@ namespace GalviRen.Droid
                 if (!new File(trackFile).Exists())
                 {
                     trackFile = GetTrackName();
-                    var track = new File(trackFile);
                 }
                 // Decodes to 16-bit mono PCM at 44.1 kHz so the cut with "-c copy" can seek to an
                 // exact sample.
@@ -1188,7 +1187,7 @@ namespace GalviRen.Droid
             var xPos = "30";
             var yPos = "120";
             var fontSize = 48;
-            if (IsRecordedInLandcape())
+            if (IsRecordedInLandscape())
             {
                 xPos = "5";
                 yPos = "95";
@@ -1282,19 +1281,19 @@ namespace GalviRen.Droid
         /// The video encoder renders from the camera's GL surface. It is attached when it is ready
         /// and detached in OnStopped, so frames are never drawn into a stopped encoder.
         /// </summary>
-        public void OnPrepared(GalviRen.Droid.Helpers.Recording.MediaEncoder encoder)
+        public void OnPrepared(MediaEncoder encoder)
         {
             logger.Log(TAG, "MediaEncoder OnPrepared");
-            if (encoder is GalviRen.Droid.Helpers.Recording.MediaVideoEncoder)
+            if (encoder is MediaVideoEncoder)
             {
-                mCameraView.SetVideoEncoder((GalviRen.Droid.Helpers.Recording.MediaVideoEncoder)encoder);
+                mCameraView.SetVideoEncoder((MediaVideoEncoder)encoder);
             }
         }
 
-        public void OnStopped(GalviRen.Droid.Helpers.Recording.MediaEncoder encoder)
+        public void OnStopped(MediaEncoder encoder)
         {
             logger.Log(TAG, "MediaEncodes OnStopped");
-            if (encoder is GalviRen.Droid.Helpers.Recording.MediaVideoEncoder)
+            if (encoder is MediaVideoEncoder)
             {
                 mCameraView.SetVideoEncoder(null);
             }
@@ -1343,7 +1342,7 @@ namespace GalviRen.Droid
         /// Rotation 90 and 270 count as landscape. The value is recordedOrientation, captured when
         /// recording started.
         /// </summary>
-        private bool IsRecordedInLandcape()
+        private bool IsRecordedInLandscape()
         {
             if (recordedOrientation == (int)(SurfaceOrientation.Rotation0) ||
                 recordedOrientation == (int)(SurfaceOrientation.Rotation180))
@@ -1356,8 +1355,8 @@ namespace GalviRen.Droid
 
         public void CreateExoPlayer()
         {
-            ITrackSelectionFactory videoTrackSelectionFactory = new AdaptiveTrackSelection.Factory((IBandwidthMeter)new DefaultBandwidthMeter());
-            TrackSelector trackSelector = new DefaultTrackSelector((ITrackSelectionFactory)videoTrackSelectionFactory);
+            ITrackSelectionFactory videoTrackSelectionFactory = new AdaptiveTrackSelection.Factory(new DefaultBandwidthMeter());
+            TrackSelector trackSelector = new DefaultTrackSelector(videoTrackSelectionFactory);
 
             exoPlayerEventListener = new ExoPlayerEventListener(this);
 
@@ -1372,7 +1371,7 @@ namespace GalviRen.Droid
             // Plays the copy kept in the Audio folder from disk, so no network is needed.
             var fileDataSourceFactory = new FileDataSourceFactory(null);
             IExtractorsFactory extractorsFactory = new DefaultExtractorsFactory();
-            IMediaSource videoSource = new ExtractorMediaSource(Uri.FromFile(file), (IDataSourceFactory)fileDataSourceFactory, extractorsFactory, null, null);
+            IMediaSource videoSource = new ExtractorMediaSource(Uri.FromFile(file), fileDataSourceFactory, extractorsFactory, null, null);
             
             player.Prepare(videoSource);
             player.PlayWhenReady = true;
@@ -1385,7 +1384,7 @@ namespace GalviRen.Droid
             // file into the Audio folder.
             var httpDataSourceFactory = new CustomHttpDataSourceFactory(Com.Google.Android.Exoplayer2.Util.Util.GetUserAgent(Activity, "FensaTroProd"), null, null, file.AbsolutePath);
             IExtractorsFactory extractorsFactory = new DefaultExtractorsFactory();
-            IMediaSource videoSource = new ExtractorMediaSource(Uri.Parse(url), (IDataSourceFactory)httpDataSourceFactory, extractorsFactory, null, null);
+            IMediaSource videoSource = new ExtractorMediaSource(Uri.Parse(url), httpDataSourceFactory, extractorsFactory, null, null);
             
             player.Prepare(videoSource);
             player.PlayWhenReady = true;
@@ -1438,7 +1437,7 @@ namespace GalviRen.Droid
 
         private void PlayMp3()
         {
-            var url = $"{DataRetriever.MediaDownload}/{TrackUUID}";
+            var url = $"{DataRetriever.MediaDownload}/{TrackId}";
 
             // Deletes any partial earlier download first, so a new stream does not mix with old
             // data.
@@ -1515,7 +1514,7 @@ namespace GalviRen.Droid
                 return;
             }
 
-            Words = await GalviRen.Helpers.WordsHelper.GetWords(main.GetRecordingsDatabaseRef(), wordsToTake, logger);
+            Words = await WordsHelper.GetWords(main.GetRecordingsDatabaseRef(), wordsToTake, logger);
             MakeWords();
         }
 
@@ -1546,8 +1545,8 @@ namespace GalviRen.Droid
             {
                 // Integer division: with 10 words the step is 36 degrees. A count that does not
                 // divide 360 evenly leaves a larger gap before the first word.
-                var a = (360 / Words.Count) * i;
-                var point = path.GetItemPosition(a);
+                var degrees = (360 / Words.Count) * i;
+                var point = path.GetItemPosition(degrees);
                 if (isPortrait) //Locate words so they are not at the edges for better touch access, especially with longer words
                 {
                     // Positions 2, 3, 7 and 8 are moved 30 px, as the inline note explains. The
@@ -1651,7 +1650,7 @@ namespace GalviRen.Droid
                 {
                     ThumbnailFilePath = thumbpath,
                     RecordingDate = DateTime.Now,
-                    TrackId = TrackUUID,
+                    TrackId = TrackId,
                     RecordingFilePath = exportFile.CanonicalPath,
                     TrackName = TrackName,
                     BeatmakerName = BeatmakerName
@@ -1690,17 +1689,17 @@ namespace GalviRen.Droid
 
         private string GetTrackName()
         {
-            return FileHelper.ToFileInLibraryFolder(string.Format(trackFileName, TrackUUID), Activity.BaseContext, "Audio");
+            return FileHelper.ToFileInLibraryFolder(string.Format(trackFileName, TrackId), Activity.BaseContext, "Audio");
         }
 
         private string GetTempTrackName()
         {
-            return FileHelper.ToFileInLibraryFolder(string.Format(trackTempFileName, TrackUUID), Activity.BaseContext, "Temp");
+            return FileHelper.ToFileInLibraryFolder(string.Format(trackTempFileName, TrackId), Activity.BaseContext, "Temp");
         }
 
         private string GetConvertedTrackName()
         {
-            return FileHelper.ToFileInLibraryFolder(string.Format(convertedMusicCompositionAudioPath, TrackUUID), Activity.BaseContext, "Temp");
+            return FileHelper.ToFileInLibraryFolder(string.Format(convertedTrackFileName, TrackId), Activity.BaseContext, "Temp");
         }
 
         private string GetCutTrackName()
@@ -1777,7 +1776,7 @@ namespace GalviRen.Droid
             Activity.RequestedOrientation = ScreenOrientation.Unspecified;
         }
 
-        private void AquireWifiLock()
+        private void AcquireWifiLock()
         {
             if (wifiLock == null)
             {
