@@ -75,7 +75,7 @@ namespace GalviRen.Droid
         const int RC_SIGN_IN = 9001;
 
         private FirebaseStorageHelper firebaseStorage = new FirebaseStorageHelper();
-        List<GalviRen.Helpers.UploadFirebaseStatus> uploadTracking = new List<GalviRen.Helpers.UploadFirebaseStatus>();
+        List<UploadFirebaseStatus> uploadTracking = new List<UploadFirebaseStatus>();
 
         private string currentUser = "";
         /// <summary>
@@ -167,8 +167,8 @@ namespace GalviRen.Droid
             {
                 MessageDigest md = MessageDigest.GetInstance("SHA");
                 md.Update(signature.ToByteArray());
-                string KeyHash = System.Convert.ToBase64String(md.Digest()); ;
-                System.Console.WriteLine($"########## !!!!!!!!!!! ########## KeyHash: > {KeyHash} <");
+                string keyHash = System.Convert.ToBase64String(md.Digest());
+                System.Console.WriteLine($"########## !!!!!!!!!!! ########## KeyHash: > {keyHash} <");
             }
         }
 
@@ -434,18 +434,18 @@ namespace GalviRen.Droid
                         {
                             // Errors are reported through an ErrorDialog built with the message;
                             // the copy is not retried.
-                            ErrorDialog error = new ErrorDialog($"Erreur lors de la copie du fichier {recordFile.Name} vers {fout.AbsolutePath} ({exception.Message})");
+                            new ErrorDialog($"Erreur lors de la copie du fichier {recordFile.Name} vers {fout.AbsolutePath} ({exception.Message})");
                         }
                     }
                     else
                     {
-                        ErrorDialog er = new ErrorDialog(Resources.GetString(Resource.String.export_impossible_no_write_access));
+                        new ErrorDialog(Resources.GetString(Resource.String.export_impossible_no_write_access));
                         return;
                     }
                 }
                 else
                 {
-                    ErrorDialog er = new ErrorDialog(Resources.GetString(Resource.String.export_impossible_no_dir_chosen));
+                    new ErrorDialog(Resources.GetString(Resource.String.export_impossible_no_dir_chosen));
                     return;
                 }
             }
@@ -683,7 +683,7 @@ namespace GalviRen.Droid
 
                     var imageUploadRequestId = uploadRequestId++;
 
-                    uploadTracking.Add(new GalviRen.Helpers.UploadFirebaseStatus(videoUploadRequestId, imageUploadRequestId, recording.RecordingFilePath));
+                    uploadTracking.Add(new UploadFirebaseStatus(videoUploadRequestId, imageUploadRequestId, recording.RecordingFilePath));
 
                     var uri = Android.Net.Uri.FromFile(new File(recording.ThumbnailFilePath));
                     // Storage name is user name, dash, file name; for user "Ana" and thumb.jpg it
@@ -754,9 +754,9 @@ namespace GalviRen.Droid
 
         private void ClearProgressDialog()
         {
-            if (ad != null && (ad as Dialog).IsShowing)
+            if (ad != null && ad.IsShowing)
             {
-                (ad as Dialog).Dismiss();
+                ad.Dismiss();
             }
             ad = null;
         }
