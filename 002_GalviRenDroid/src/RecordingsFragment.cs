@@ -127,7 +127,7 @@ namespace GalviRen.Droid
 
                 playActivity.PutExtra("recordingId", selectedRecordingWithWords.Recording.ID);
                 // True when the recording has at least one word; zero words sends false.
-                playActivity.PutExtra("withWords", selectedRecordingWithWords.Words.Count == 0 ? false : true);
+                playActivity.PutExtra("withWords", selectedRecordingWithWords.Words.Count != 0);
 
                 Activity.StartActivity(playActivity);
             }

@@ -108,7 +108,7 @@ namespace GalviRen.Droid
             {
                 ListView.ItemClick += ListView_ItemClick;
             }
-            var initMedias = GalviRen.Droid.Helpers.Global.Instance().GetInitialMediaList();
+            var initMedias = Global.Instance().GetInitialMediaList();
             // Only MostRecent reuses the list preloaded at startup; other categories always
             // download.
             if (initMedias != null && category == VideoCategories.MostRecent)

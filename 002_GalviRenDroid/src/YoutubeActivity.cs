@@ -40,7 +40,7 @@ namespace GalviRen.Droid
             }
             else
             {
-                System.Console.WriteLine($"{errorReason.ToString()}");
+                System.Console.WriteLine(errorReason.ToString());
             }
         }
 

@@ -1,4 +1,3 @@
-using Android.Content;
 using Android.Hardware.Camera2;
 using Android.Widget;
 using GalviRen.Helpers;
@@ -36,7 +35,7 @@ namespace GalviRen.Droid.Helpers
             // the toast in.
             if (null != fragment.Activity)
             {
-                Toast.MakeText((Context)fragment.Activity, "Failed to configure camera!", ToastLength.Short).Show();
+                Toast.MakeText(fragment.Activity, "Failed to configure camera!", ToastLength.Short).Show();
             }
         }
         

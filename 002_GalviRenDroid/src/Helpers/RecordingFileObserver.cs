@@ -58,8 +58,7 @@ namespace GalviRen.Droid.Helpers
         public event EventHandler<FileModifiedEventArgs> OnFileModified;
         public override void OnEvent(FileObserverEvents e, string path)
         {
-            // Comparing the names matches only an event whose value is exactly Modify.
-            if (path == targetFileName && e.ToString() == FileObserverEvents.Modify.ToString())
+            if (path == targetFileName && e == FileObserverEvents.Modify)
             {
                 // The time is taken before the length lookup, so it marks when the event arrived.
                 DateTime now = DateTime.Now;

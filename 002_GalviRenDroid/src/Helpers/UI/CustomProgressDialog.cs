@@ -19,7 +19,7 @@ namespace GalviRen.Droid.Helpers.UI
         public static AlertDialog ShowProgressDialog(Activity activity)
         {
             AlertDialog.Builder builder = new AlertDialog.Builder(activity);
-            var view = ((LayoutInflater)activity.BaseContext.GetSystemService("layout_inflater")).Inflate(Resource.Layout.progress_dialog, null);
+            var view = ((LayoutInflater)activity.BaseContext.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.progress_dialog, null);
             var mProgressBar = (ProgressBar)view.FindViewById(Resource.Id.progressBar);
             // Multiplying by white leaves the drawable's own colours unchanged.
             mProgressBar.IndeterminateDrawable.SetColorFilter(Color.ParseColor("#FFFFFF"), PorterDuff.Mode.Multiply);

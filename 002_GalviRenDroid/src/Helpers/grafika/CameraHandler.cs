@@ -16,7 +16,7 @@ namespace GalviRen.Droid.Helpers.grafika
         public const int MSG_SET_SURFACE_TEXTURE = 0;
         public const int MSG_RECORDING_STARTED = 1;
 
-        private WeakReference<RecordFragment> mWeakActivity;
+        private WeakReference<RecordFragment> mWeakFragment;
 
         private static System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
         private ILogger logger = new Logger();
@@ -24,19 +24,19 @@ namespace GalviRen.Droid.Helpers.grafika
         /// <summary>
         /// Constructor.  Instantiate object from main UI thread, allowing us to obtain the necessary threadsafe references.
         /// </summary>
-        /// <param name="activity"></param>
-        public CameraHandler(RecordFragment activity)
+        /// <param name="fragment"></param>
+        public CameraHandler(RecordFragment fragment)
         {
-            mWeakActivity = new WeakReference<RecordFragment>(activity);
+            mWeakFragment = new WeakReference<RecordFragment>(fragment);
         }
 
         /// <summary>
-        /// Drop the reference to the activity.  Useful as a paranoid measure to ensure that attempts
-        /// to access a stale Activity through a handler are caught.
+        /// Drop the reference to the fragment.  Useful as a paranoid measure to ensure that attempts
+        /// to access a stale fragment through a handler are caught.
         /// </summary>
         public void InvalidateHandler()
         {
-            mWeakActivity = null;
+            mWeakFragment = null;
         }
 
 
@@ -47,9 +47,9 @@ namespace GalviRen.Droid.Helpers.grafika
 
             // Once the fragment has been collected or the handler invalidated, messages are
             // dropped with only a log line.
-            RecordFragment activity = null;
-            mWeakActivity?.TryGetTarget(out activity);
-            if (activity == null)
+            RecordFragment fragment = null;
+            mWeakFragment?.TryGetTarget(out fragment);
+            if (fragment == null)
             {
                 logger.Log(TAG, "CameraHandler.handleMessage: activity is null");
                 return;
@@ -63,9 +63,9 @@ namespace GalviRen.Droid.Helpers.grafika
                 case MSG_RECORDING_STARTED:
                     // Obj must hold a Java long of milliseconds since the Unix epoch. It is
                     // converted to a UTC DateTime.
-                    long ticks = ((long)inputMessage.Obj);
-                    DateTime time = epoch.AddMilliseconds(ticks);
-                    activity.startVideoRecordingTime = time;
+                    long millis = (long)inputMessage.Obj;
+                    DateTime time = epoch.AddMilliseconds(millis);
+                    fragment.startVideoRecordingTime = time;
                     break;
                 default:
                     // Any other code throws on the handler's thread.
