@@ -12,14 +12,14 @@ using Xunit;
 namespace GalviRen.Tests
 {
     [Collection("Phone")]
-    public class UnstartedPartsTests : IDisposable
+    public class HelpersTests : IDisposable
     {
         readonly Phone phone;
 
-        public UnstartedPartsTests()
+        public HelpersTests()
         {
             TestService.EnsureStarted();
-            var data = Path.Combine(Path.GetTempPath(), "galviren-parts-" + Guid.NewGuid().ToString("N"));
+            var data = Path.Combine(Path.GetTempPath(), "galviren-helpers-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             var mic = Path.Combine(data, "mic.wav");
             Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "sine=f=440:d=2", "-filter:a", "volume=4", mic }).WaitForExit();
