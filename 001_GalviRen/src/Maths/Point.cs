@@ -8,10 +8,10 @@ namespace GalviRen.Maths
 		public double x { get; set; }  
 		public double y { get; set; }
 
-		public Point (double centerx, double centery)
+		public Point (double x, double y)
 		{
-			this.x = centerx;
-			this.y = centery;
+			this.x = x;
+			this.y = y;
 		}
 	}
 }

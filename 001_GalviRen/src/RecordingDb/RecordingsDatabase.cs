@@ -71,7 +71,7 @@ namespace GalviRen.RecordingDb
 			if (list.Count == 0) {
 				return new List<WordItem> ();
 			} else {
-				return list.Select (x => WordItemHelper (x)).ToList ();
+				return list.Select (x => ToWordItem (x)).ToList ();
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace GalviRen.RecordingDb
 		/// <summary>
 		/// Maps a stored row back: ReferenceId becomes the service word Id, ID becomes DbId.
 		/// </summary>
-		WordItem WordItemHelper (RecordingWordItem recordingWordItem)
+		WordItem ToWordItem (RecordingWordItem recordingWordItem)
 		{
 			return new WordItem() {
 				Id = recordingWordItem.ReferenceId,
