@@ -296,8 +296,7 @@ namespace GalviRen.Droid
             mCameraView.OnResume();
             AcquireWifiLock();
             ReleasePlayer();
-            string short_title = "";
-            ((AppCompatActivity)Activity).SupportActionBar.SetWindowTitle(short_title);
+            ((AppCompatActivity)Activity).SupportActionBar.SetWindowTitle("");
 
             var toolbar = Activity.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
             // The two toolbar icons are added on every resume and removed in OnPause. Without that

@@ -18,7 +18,7 @@ namespace GalviRen.Droid.Helpers
         public string Message { get; set; }
         public int SampleRate { get; set; }
         public int Channels { get; set; }
-        public int BitsPerSecond { get; set; }
+        public int BitsPerSample { get; set; }
     }
 
     /// <summary>
@@ -33,7 +33,7 @@ namespace GalviRen.Droid.Helpers
         private string mRawFilePath;
         private int mSampleRate;
         private ChannelIn mChannels;
-        private int mBitsPerSecond;
+        private int mBitsPerSample;
         private AudioSource mAudioSource;
         private const string TAG = "RxAudioRecord";
         private static System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
@@ -46,7 +46,7 @@ namespace GalviRen.Droid.Helpers
         {
             private RxAudioRecord rxAudioRecord;
             private static int mSampleRate;
-            private static int mBitsPerSecond;
+            private static int mBitsPerSample;
             private static int mChannels;
             private static AudioSource mAudioSource;
             private static string mFilePath;
@@ -64,7 +64,7 @@ namespace GalviRen.Droid.Helpers
             public static Builder Instance(string filePath)
             {
                 mFilePath = filePath;
-                mBitsPerSecond = 16;
+                mBitsPerSample = 16;
                 mAudioSource = AudioSource.Default;
                 mChannels = 1;
                 // Returns -1 when no candidate rate is accepted. mChannels must already be set,
@@ -99,12 +99,12 @@ namespace GalviRen.Droid.Helpers
 
             public RxAudioRecord Build()
             {
-                rxAudioRecord = new RxAudioRecord(mFilePath, mSampleRate, mChannels, mBitsPerSecond, mAudioSource);
+                rxAudioRecord = new RxAudioRecord(mFilePath, mSampleRate, mChannels, mBitsPerSample, mAudioSource);
                 return rxAudioRecord;
             }
         }
 
-        private RxAudioRecord(string filePath, int sampleRate, int channels, int bitsPerSecond, AudioSource audioSource)
+        private RxAudioRecord(string filePath, int sampleRate, int channels, int bitsPerSample, AudioSource audioSource)
         {
 
             this.mFilePath = filePath;
@@ -113,7 +113,7 @@ namespace GalviRen.Droid.Helpers
             mRawFilePath = filePath.Replace(".wav",".raw");
             this.mSampleRate = sampleRate;
             this.mChannels = channels == 1 ? ChannelIn.Mono : ChannelIn.Stereo;
-            this.mBitsPerSecond = bitsPerSecond;
+            this.mBitsPerSample = bitsPerSample;
             this.mAudioSource = audioSource;
             // This one number sizes the AudioRecord buffer in bytes, the file stream buffer, and
             // the sample array used in Run.
@@ -221,8 +221,7 @@ namespace GalviRen.Droid.Helpers
                 // from it, then signal the end.
                 CompleteRecording();
                 ConvertFileToWave();
-                // BitsPerSecond carries bits per sample, which is always 16 here.
-                OnEnd(new RxAudioRecordEventArgs { TimeStamp = epoch.AddMilliseconds(JavaSystem.CurrentTimeMillis()), SampleRate = audioRecorder.SampleRate, Channels = audioRecorder.ChannelCount, BitsPerSecond = 16 });
+                OnEnd(new RxAudioRecordEventArgs { TimeStamp = epoch.AddMilliseconds(JavaSystem.CurrentTimeMillis()), SampleRate = audioRecorder.SampleRate, Channels = audioRecorder.ChannelCount, BitsPerSample = 16 });
             }
             catch (Exception ex) when (ex is InterruptedException || ex is System.IO.IOException)
             {

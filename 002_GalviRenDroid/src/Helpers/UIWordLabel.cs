@@ -21,14 +21,14 @@ namespace GalviRen.Droid.Helpers
         private Point _position;
         private WordItem _word;
         private int _frameWidth;
-        private RelativeLayout.LayoutParams _p;
+        private RelativeLayout.LayoutParams _layoutParams;
 
-        public UIWordLabel(Context context, WordItem word, int frameWidth, int frameHeight, Point position, RelativeLayout.LayoutParams p) : base(context)
+        public UIWordLabel(Context context, WordItem word, int frameWidth, int frameHeight, Point position, RelativeLayout.LayoutParams layoutParams) : base(context)
         {
             this._position = position;
             this._word = word;
             this._frameWidth = frameWidth;
-            this._p = p;
+            this._layoutParams = layoutParams;
 
             // The spaces pad the word inside the background drawable.
             base.Text = $" {word.Word} ";
@@ -63,8 +63,8 @@ namespace GalviRen.Droid.Helpers
             }
 
             // The margins are written into the layout params the caller passed in.
-            this._p.LeftMargin = (int)this._position.x - width / 2;
-            this._p.TopMargin = (int)this._position.y - height / 2;
+            this._layoutParams.LeftMargin = (int)this._position.x - width / 2;
+            this._layoutParams.TopMargin = (int)this._position.y - height / 2;
             this.Visibility = ViewStates.Visible;
             this.Text = $" {_word.Word} ";
 
