@@ -108,7 +108,7 @@ namespace GalviRen.Droid
             {
                 ListView.ItemClick += ListView_ItemClick;
             }
-            var initMedias = Global.Instance().GetInitialMediaList();
+            var initMedias = g.GetInitialMediaList();
             // Only MostRecent reuses the list preloaded at startup; other categories always
             // download.
             if (initMedias != null && category == VideoCategories.MostRecent)
