@@ -89,13 +89,13 @@ namespace GalviRen.Tests
         {
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
             start.Environment["GALVIREN_PHONE_NETWORK"] = "off";
+            var clock = Stopwatch.StartNew();
             using (var device = Process.Start(start))
             {
                 device.StandardInput.WriteLine("screen");
                 Assert.Equal("activity: SplashActivity (Unspecified)", device.StandardOutput.ReadLine());
-                var clock = Stopwatch.StartNew();
                 Assert.True(device.WaitForExit(10000));
-                Assert.InRange(clock.Elapsed.TotalSeconds, 1, 10);
+                Assert.True(clock.Elapsed.TotalSeconds >= 1.5, $"ended {clock.Elapsed.TotalSeconds} s after the start");
             }
         }
     }
